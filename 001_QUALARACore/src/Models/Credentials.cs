@@ -1,0 +1,11 @@
+namespace QUALARA.Core.Models
+{
+    /// <summary>
+    /// A username and password pair.
+    /// </summary>
+    public class Credentials
+    {
+        public string Username { get; set; }
+        public string Password { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace QUALARA.Core.Models.Messages
+{
+    /// <summary>
+    /// Stream message announcing a raised alert.
+    /// </summary>
+    public class AlertRaisedMessage : RealtimeNotification<AlertRaisedMessagePayload>
+    {
+    }
+}

@@ -1,0 +1,21 @@
+using QUALARA.Core.Interfaces;
+using QUALARA.Core.Models;
+using QUALARA.Core.Models.DTO;
+using QUALARA.Core.Models.ServiceResponses;
+using Newtonsoft.Json;
+
+namespace QUALARA.Core.Services
+{
+    public enum ClientType
+    {
+        /// <summary>
+        /// Numbered from 1, so 0 names no client type.
+        /// </summary>
+        IOS = 1,
+        MacOS = 2,
+        Windows = 3,
+        Android = 4
+    }
+
+    
+}

@@ -1,0 +1,14 @@
+using QUALARA.Core.Interfaces;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace QUALARA.Desktop.Services
+{
+    public class DesktopFilePicker : IFilePicker
+    {
+        public Task<(Stream stream, string type, bool droppedInQuiz)> PickFile()
+        {
+            throw new System.NotImplementedException();
+        }
+    }
+}

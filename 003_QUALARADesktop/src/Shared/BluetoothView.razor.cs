@@ -1,0 +1,138 @@
+using QUALARA.Core.Interfaces;
+using QUALARA.Core.Models;
+using QUALARA.Desktop.Services;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.JSInterop;
+using System;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+
+namespace QUALARA.Desktop.Shared
+{
+    /// <summary>
+    /// Settings for a paired panic button: press type, disconnect on screen lock, connect,
+    /// disconnect, test, and battery display. Nothing renders unless VM.ShouldDisplay is set.
+    /// </summary>
+    public class BluetoothView : ViewModelComponent<BluetoothViewModel>
+    {
+        [Inject]
+        private IJSRuntime JS { get; set; }
+        [Inject]
+        private ISettingsService Settings { get; set; }
+
+        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        {
+            if (VM.ShouldDisplay)
+            {
+                __builder.AddMarkupContent(0, "<h4 style=\"margin-top: 10px;\">Bluetooth device</h4>\r\n    ");
+                __builder.OpenComponent<EditForm>(1);
+                // The form model is the component itself, and the inputs bind straight to VM
+                // properties. Each change is written to the VM when ValueChanged fires, with no
+                // submit step.
+                __builder.AddAttribute(2, "Model", this);
+                __builder.AddAttribute(3, "ChildContent", new RenderFragment<EditContext>(context => __builder2 =>
+                {
+                    // InputSelect and InputCheckbox need a ValueExpression to identify the bound
+                    // field. These lambdas point at the same VM properties the ValueChanged
+                    // callbacks set.
+                    Expression<Func<PressTypeSetting>> pressTypeExpression = () => VM.ButtonPressType;
+                    Expression<Func<bool>> disconnectExpression = () => VM.DisconnectBlutoothWhenScreenLocked;
+
+                    __builder2.AddMarkupContent(4, "<label>Button press type</label>\r\n        ");
+                    __builder2.OpenComponent<InputSelect<PressTypeSetting>>(5);
+                    __builder2.AddAttribute(6, "Value", VM.ButtonPressType);
+                    __builder2.AddAttribute(7, "ValueChanged", EventCallback.Factory.Create<PressTypeSetting>(this, __value => VM.ButtonPressType = __value));
+                    __builder2.AddAttribute(8, "ValueExpression", pressTypeExpression);
+                    __builder2.AddAttribute(9, "ChildContent", new RenderFragment(__builder3 =>
+                    {
+                        __builder3.OpenElement(10, "option");
+                        // Option values are the enum members, rendered as their names, which
+                        // InputSelect parses back into PressTypeSetting.
+                        __builder3.AddAttribute(11, "value", PressTypeSetting.Single);
+                        __builder3.AddContent(12, "Single");
+                        __builder3.CloseElement();
+                        __builder3.AddMarkupContent(13, "\r\n            ");
+                        __builder3.OpenElement(14, "option");
+                        __builder3.AddAttribute(15, "value", PressTypeSetting.Double);
+                        __builder3.AddContent(16, "Double");
+                        __builder3.CloseElement();
+                        __builder3.AddMarkupContent(17, "\r\n            ");
+                        __builder3.OpenElement(18, "option");
+                        __builder3.AddAttribute(19, "value", PressTypeSetting.Triple);
+                        __builder3.AddContent(20, "Triple");
+                        __builder3.CloseElement();
+                    }));
+                    __builder2.CloseComponent();
+                    __builder2.AddMarkupContent(21, "\r\n        ");
+                    __builder2.OpenElement(22, "label");
+                    __builder2.AddMarkupContent(23, "<span>Disconnect device when screen locked</span>\r\n            ");
+                    __builder2.OpenComponent<InputCheckbox>(24);
+                    __builder2.AddAttribute(25, "type", "checkbox");
+                    __builder2.AddAttribute(26, "Value", VM.DisconnectBlutoothWhenScreenLocked);
+                    __builder2.AddAttribute(27, "ValueChanged", EventCallback.Factory.Create<bool>(this, __value => VM.DisconnectBlutoothWhenScreenLocked = __value));
+                    __builder2.AddAttribute(28, "ValueExpression", disconnectExpression);
+                    __builder2.CloseComponent();
+                    __builder2.CloseElement();
+                }));
+                __builder.CloseComponent();
+                // DeviceConnected is checked before Connecting, so a connected device always shows
+                // the controls and battery level.
+                if (VM.DeviceConnected)
+                {
+                    __builder.OpenElement(29, "button");
+                    __builder.AddAttribute(30, "class", "btn");
+                    __builder.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnBluetoothDisconnectClick));
+                    __builder.AddContent(32, "Disconnect device");
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(33, "\r\n        ");
+                    __builder.OpenElement(34, "button");
+                    __builder.AddAttribute(35, "class", "btn");
+                    __builder.AddAttribute(36, "style", "margin-top: 10px; margin-bottom: 10px;");
+                    __builder.AddAttribute(37, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, VM.TestConnection));
+                    __builder.AddContent(38, "Test connection");
+                    __builder.CloseElement();
+                    __builder.AddMarkupContent(39, "\r\n        ");
+                    __builder.OpenElement(40, "p");
+                    __builder.AddContent(41, "Battery level: ");
+                    __builder.AddContent(42, VM.BatteryLevel);
+                    __builder.AddContent(43, "%");
+                    __builder.CloseElement();
+                }
+                else if (VM.Connecting)
+                {
+                    __builder.AddMarkupContent(44, "<p>Connecting...</p>");
+                }
+                else
+                {
+                    __builder.OpenElement(45, "button");
+                    __builder.AddAttribute(46, "class", "btn");
+                    __builder.AddAttribute(47, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, OnBluetoothConnectClick));
+                    __builder.AddContent(48, "Connect device");
+                    __builder.CloseElement();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The JS hook runs only after VM.Connect completes. If Connect throws, the hook is not
+        /// called.
+        /// </summary>
+        private async Task OnBluetoothConnectClick()
+        {
+            await VM.Connect();
+            await JS.InvokeVoidAsync("bluetoothConnectClick");
+        }
+
+        /// <summary>
+        /// Same ordering as connect: the hook runs only after VM.Disconnect has completed.
+        /// </summary>
+        private async Task OnBluetoothDisconnectClick()
+        {
+            await VM.Disconnect();
+            await JS.InvokeVoidAsync("bluetoothDisconnectClick");
+        }
+    }
+}
