@@ -2,6 +2,7 @@ using QUALARA.Core.Interfaces;
 using QUALARA.Core.Models;
 using QUALARA.Core.Models.Messages;
 using QUALARA.Core.ViewModels.Base;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -70,6 +71,13 @@ namespace QUALARA.Core.ViewModels
                 return ActiveAlerts.Count;
             }
         }
+
+        public List<ActiveAlert> ActiveAlertsWithoutDelay => ActiveAlerts.Where(x => x.CanCancelUntil <= DateTime.Now).ToList();
+
+        /// <summary>
+        /// A user may have no company; only a company user gets the tray's silent alerts.
+        /// </summary>
+        public bool IsUserCompantEnterprise => authenticationService.CurrentUser?.CompanyId != null;
 
         public int PermissionLevel
         {

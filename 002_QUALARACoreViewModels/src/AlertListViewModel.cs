@@ -1,8 +1,10 @@
 using QUALARA.Core.Interfaces;
+using QUALARA.Core.Models.DTO;
 using QUALARA.Core.Models.Messages;
 using QUALARA.Core.ViewModels.Base;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace QUALARA.Core.ViewModels
 {
@@ -14,6 +16,11 @@ namespace QUALARA.Core.ViewModels
         private string query;
 
         public List<AlertItemViewModel> Alerts { get; } = new List<AlertItemViewModel>();
+
+        /// <summary>
+        /// Alert types the tray raises straight away: no cancellation countdown and no E911 step.
+        /// </summary>
+        public List<AlertType> SilentAlertTypes { get; } = new List<AlertType>();
 
         public AlertListViewModel(IAlertService alertService, IMessageRelay messageRelay, IAuthenticationService authenticationService)
         {
@@ -65,6 +72,15 @@ namespace QUALARA.Core.ViewModels
                 }
             });
         }
+
+        public Task TryLoadSilentAlertTypes()
+        {
+            SilentAlertTypes.Clear();
+            SilentAlertTypes.AddRange(alertService.Alerts.Where(x => (x.CancellationTimeout ?? 0) == 0 && !x.CallsE911));
+            return Task.CompletedTask;
+        }
+
+        public AlertType DefaultAlertType => FirstMainAlert == null ? null : alertService.Alerts.FirstOrDefault(x => x.Id == FirstMainAlert.Id);
 
         public string Query
         {

@@ -35,7 +35,7 @@ namespace QUALARA.Desktop
             await builder.Build().RunAsync();
         }
 
-        private static void ConfigureServices(IServiceCollection services)
+        internal static void ConfigureServices(IServiceCollection services)
         {
             // Scoped services live for the whole app in WebAssembly, so each of these acts as a
             // single shared instance.

@@ -15,5 +15,9 @@ namespace QUALARA.Core.Interfaces
         /// The location tag for the current position.
         /// </summary>
         LocationTag GetCurrentLocationTag();
+        /// <summary>
+        /// True once the location tags have been loaded from the server.
+        /// </summary>
+        bool HasLocationServices { get; }
     }
 }

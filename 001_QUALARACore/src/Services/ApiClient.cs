@@ -378,7 +378,7 @@ namespace QUALARA.Core.Services
             // carry the signed-in user.
             Sentry.SentrySdk.ConfigureScope(scope =>
             {
-                scope.User = new Sentry.User { Id = json.Value<int>("custom:qualara_id").ToString() };
+                scope.User = new Sentry.SentryUser { Id = json.Value<int>("custom:qualara_id").ToString() };
             });
 
             return json.Value<int>("custom:qualara_id");

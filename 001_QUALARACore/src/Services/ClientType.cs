@@ -14,7 +14,8 @@ namespace QUALARA.Core.Services
         IOS = 1,
         MacOS = 2,
         Windows = 3,
-        Android = 4
+        Android = 4,
+        Web = 5
     }
 
     

@@ -48,11 +48,14 @@ namespace QUALARA.Core.Services
         /// </summary>
         public List<LocationTag> GetLocationTags() => _locationTags;
 
+        public bool HasLocationServices { get; private set; }
+
         private async Task UpdateLocationTags()
         {
             var result = await _apiClient.GetLocationTags();
             // On error the previous list is kept as it was.
             if (result.Error) return;
+            HasLocationServices = true;
 
             _locationTags.Clear();
             // The Default entry is re-added first so that it stays at index 0.

@@ -70,7 +70,7 @@ namespace QUALARA.Desktop.Services
         {
             try
             {
-                if (_ssoUserState == SsoAuthState.ssoInitialized || _ssoUserState == SsoAuthState.ssoLoginRefresh)
+                if (_ssoUserState == SsoAuthState.SsoUserLoggedIn || _ssoUserState == SsoAuthState.SsoTokenExpired)
                 {
                     var response = await cognitoClient.RequestTokenUsingRefreshToken(SsoRefreshToken, configuration.CognitoClientId);
 
@@ -94,7 +94,7 @@ namespace QUALARA.Desktop.Services
 
                     return true;
                 }
-                else if (_ssoUserState == SsoAuthState.loginPasswordAuth)
+                else if (_ssoUserState == SsoAuthState.RegularUserLoggedIn)
                 {
                     var result = await Login(username, password, false);
                     return !result.Error;
@@ -112,7 +112,7 @@ namespace QUALARA.Desktop.Services
         public override async Task LogoutAsync()
         {
             username = null;
-            _ssoUserState = SsoAuthState.notLoggedIn;
+            _ssoUserState = SsoAuthState.InitialSso;
             await base.LogoutAsync();
         }
 
@@ -241,10 +241,10 @@ namespace QUALARA.Desktop.Services
 
                     switch (_ssoUserState)
                     {
-                        case SsoAuthState.notLoggedIn:
+                        case SsoAuthState.InitialSso:
                             await HandleInitialToken(Token);
                             break;
-                        case SsoAuthState.ssoFirstLogin:
+                        case SsoAuthState.AwaitingSecondToken:
                             await HandleSecondToken(Token);
                             break;
                     }
@@ -260,7 +260,7 @@ namespace QUALARA.Desktop.Services
         {
             await DoSsoLogin(token, refreshToken);
             await navigation.NavigateTo<MainViewModel>();
-            _ssoUserState = SsoAuthState.ssoInitialized;
+            _ssoUserState = SsoAuthState.SsoUserLoggedIn;
         }
 
         private async Task<ServiceResponse<LoginResponse>> DoLogin(string username, string password, bool rememberUser, bool updateUserStatus)
@@ -285,7 +285,7 @@ namespace QUALARA.Desktop.Services
 
             synchronizationTimer.Change(configuration.SynchronizationInterval, configuration.SynchronizationInterval);
 
-            _ssoUserState = SsoAuthState.loginPasswordAuth;
+            _ssoUserState = SsoAuthState.RegularUserLoggedIn;
             messageRelay.Publish(new LoginMessage());
             return new ServiceResponse<LoginResponse>();
         }
@@ -299,7 +299,7 @@ namespace QUALARA.Desktop.Services
             if (!apiClient.CheckTokenValidity(Token))
             {
                 messageRelay.Publish(LogMessage.Info("Auth token expired, refreshing"));
-                _ssoUserState = SsoAuthState.ssoLoginRefresh;
+                _ssoUserState = SsoAuthState.SsoTokenExpired;
                 await RefreshToken();
             }
 
@@ -350,7 +350,7 @@ namespace QUALARA.Desktop.Services
 
                 if (!string.IsNullOrWhiteSpace(redirectUrl))
                 {
-                    _ssoUserState = SsoAuthState.ssoFirstLogin;
+                    _ssoUserState = SsoAuthState.AwaitingSecondToken;
                     await HandleRedirectUrl(redirectUrl);
                 }
             }

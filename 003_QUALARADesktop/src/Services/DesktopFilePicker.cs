@@ -6,7 +6,7 @@ namespace QUALARA.Desktop.Services
 {
     public class DesktopFilePicker : IFilePicker
     {
-        public Task<(Stream stream, string type, bool droppedInQuiz)> PickFile()
+        public Task<(Stream file, string fileName, bool cancel)> PickFile()
         {
             throw new System.NotImplementedException();
         }

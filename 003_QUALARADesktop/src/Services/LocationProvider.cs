@@ -14,7 +14,7 @@ namespace QUALARA.Desktop.Services
         /// <summary>
         /// This provider never has a position: all three coordinates are always null.
         /// </summary>
-        public override Task<(double? Latitude, double? Longitude, double? Altitude)> GetLocation()
-            => Task.FromResult<(double? Latitude, double? Longitude, double? Altitude)>((null, null, null));
+        public override Task<(double?, double?, double?)> GetLocation()
+            => Task.FromResult<(double?, double?, double?)>((null, null, null));
     }
 }

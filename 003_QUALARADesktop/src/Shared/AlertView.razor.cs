@@ -100,7 +100,7 @@ namespace QUALARA.Desktop.Shared
 
             // Raises immediately unless the alert calls E911 and its behaviour asks for
             // confirmation. In that case the popup's Action raises it only if the user confirms.
-            if(!Alert.CallsE911 || Alert.E911AlertBehavior == E911AlertBehavior.NoConfirmation)
+            if(!Alert.CallsE911 || Alert.E911AlertBehavior == E911AlertBehavior.RaiseImmediately)
             {
                 Alert.RaiseAlert.Execute(null);
             }

@@ -165,20 +165,20 @@ namespace QUALARA.Desktop.Shared
             // Relay handlers may run outside the renderer's context, so StateHasChanged is
             // dispatched through InvokeAsync. The returned task is discarded because the handlers
             // themselves are synchronous.
-            MessageRelay.Subscribe<ShowDelayMessage>(_ =>
+            MessageRelay.Subscribe<ShowDelayMessage>(msg =>
             {
                 showDelay = true;
                 _ = InvokeAsync(StateHasChanged);
             });
 
-            MessageRelay.Subscribe<CloseDelayMessage>(_ =>
+            MessageRelay.Subscribe<CloseDelayMessage>(msg =>
             {
                 showDelay = false;
                 _ = InvokeAsync(StateHasChanged);
             });
 
             // A cancel closes the overlay the same way CloseDelayMessage does.
-            MessageRelay.Subscribe<AlertCanceledMessage>(_ =>
+            MessageRelay.Subscribe<AlertCanceledMessage>(msg =>
             {
                 showDelay = false;
                 _ = InvokeAsync(StateHasChanged);

@@ -9,7 +9,7 @@ namespace QUALARA.Desktop.Shared
 {
     /// <summary>
     /// Counts down from 30 seconds and then raises the alert automatically, when E911AlertBehavior
-    /// is ShowCountdown.
+    /// is AskWithTimeout.
     /// </summary>
     public class E911Countdown : ComponentBase, IDisposable
     {
@@ -36,13 +36,13 @@ namespace QUALARA.Desktop.Shared
             // callback runs on a thread-pool thread.
             countdown = new Timer(_ =>
             {
-                // The count keeps dropping below zero when the behavior is not ShowCountdown,
+                // The count keeps dropping below zero when the behavior is not AskWithTimeout,
                 // because the timer is stopped only at zero inside that branch.
                 remaining--;
 
                 StateHasChanged();
 
-                if (E911AlertBehavior == E911AlertBehavior.ShowCountdown)
+                if (E911AlertBehavior == E911AlertBehavior.AskWithTimeout)
                 {
                     if (remaining == 0)
                     {
@@ -60,7 +60,7 @@ namespace QUALARA.Desktop.Shared
 
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
-            if (E911AlertBehavior == E911AlertBehavior.ShowCountdown)
+            if (E911AlertBehavior == E911AlertBehavior.AskWithTimeout)
             {
                 __builder.OpenElement(0, "p");
                 __builder.AddAttribute(1, "class", "e911notice");
