@@ -31,7 +31,7 @@
         try {
             const response = await fetch(auth + path, { method: 'POST', headers: { 'Content-Type': 'application/json' }, body: JSON.stringify(body) });
             const json = await response.json();
-            return response.ok ? json.result : 'ERROR' + json.message;
+            return json.result || 'ERROR' + json.message;
         } catch (e) {
             return 'ERROR' + 'The sign-in service cannot be reached.';
         }

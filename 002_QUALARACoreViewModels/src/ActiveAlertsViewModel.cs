@@ -83,9 +83,8 @@ namespace QUALARA.Core.ViewModels
         {
             get
             {
-                // Reads CurrentUser on every get, so a binding evaluated while no user is set will
-                // throw.
-                return authenticationService.CurrentUser.PermissionLevel;
+                // Reads CurrentUser on every get; with no user signed in there is no permission.
+                return authenticationService.CurrentUser?.PermissionLevel ?? 0;
             }
         }
 

@@ -157,7 +157,7 @@ namespace QUALARA.Core.ViewModels
             });
         }
 
-        public int PermissionLevel => authenticationService.CurrentUser.PermissionLevel;
+        public int PermissionLevel => authenticationService.CurrentUser?.PermissionLevel ?? 0;
 
         public bool CanEnd => alertService.UserCanLowerAlert(Current, PermissionLevel);
 

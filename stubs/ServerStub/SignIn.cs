@@ -103,7 +103,8 @@ public sealed class SignIn(Store store, Tokens tokens, ILogger<SignIn> log)
 
     private static IResult Result(string result) => Results.Json(new { result });
 
-    private static IResult Error(string message) => Results.Json(new { message }, statusCode: 400);
+    /// <summary>A refusal, for the host bridge to hand on as "ERROR" + message.</summary>
+    private static IResult Error(string message) => Results.Json(new { message });
 
     private IResult CodePage(string email)
     {

@@ -80,7 +80,7 @@ namespace QUALARA.Core.Services
         public Task<ServiceResponse<User>> UpdateUser(User user)
         {
             var endpoint = $"user/{user.Id}/";
-            return CallApi<User>(endpoint, HttpMethod.Put);
+            return CallApi<User, User>(endpoint, HttpMethod.Put, user);
         }
 
         public Task<ServiceResponse<Company>> GetCompany(int companyId)

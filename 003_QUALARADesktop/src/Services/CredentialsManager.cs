@@ -53,7 +53,7 @@ namespace QUALARA.Desktop.Services
             repository.SetRememberedUser(username);
             if (password != null)
             {
-                await localStorage.SetItemAsync(PasswordKey, password);
+                await localStorage.SetItemAsStringAsync(PasswordKey, password);
             }
 
             return true;
@@ -65,12 +65,12 @@ namespace QUALARA.Desktop.Services
             {
                 if (token != null)
                 {
-                    await localStorage.SetItemAsync(TokenKey, token);
+                    await localStorage.SetItemAsStringAsync(TokenKey, token);
                 }
 
                 if (refreshToken != null)
                 {
-                    await localStorage.SetItemAsync(RefreshTokenKey, refreshToken);
+                    await localStorage.SetItemAsStringAsync(RefreshTokenKey, refreshToken);
                 }
 
                 return true;

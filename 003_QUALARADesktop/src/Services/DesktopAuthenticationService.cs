@@ -164,7 +164,7 @@ namespace QUALARA.Desktop.Services
             try
             {
                 var clientId = configuration.CognitoClientId;
-                var cognitoDomain = configuration.SSODomain;
+                var cognitoDomain = configuration.SSODomain.TrimEnd('/');
                 var redirectUri = configuration.RedirectUri;
                 var scope = configuration.Scope;
                 var url = AuthenticationHelpers.BuildSsoUrl(cognitoDomain, identityProvider, redirectUri, clientId, scope);
@@ -278,7 +278,7 @@ namespace QUALARA.Desktop.Services
                 await apiClient.UpdateUser(CurrentUser);
             }
 
-            username = username.Trim().ToLower();
+            username = username.Trim();
             if (rememberUser) await credentialsManager.SetRememberedUser(username, password);
 
             await SetAdditionalCompanyData();

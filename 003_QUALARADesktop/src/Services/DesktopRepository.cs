@@ -61,7 +61,7 @@ namespace QUALARA.Desktop.Services
         }
 
         public void SetRememberedUser(string username)
-            => localStorage.SetItem(RememberedUser, username);
+            => localStorage.SetItemAsString(RememberedUser, username);
 
         public void UpdateUserSettings(UserSettings settings)
             => localStorage.SetItem(UserSettings + settings.UserId, settings);
