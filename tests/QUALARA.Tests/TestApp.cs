@@ -30,16 +30,14 @@ namespace QUALARA.Tests
             Program.ConfigureServices(Services);
             Services.AddSingleton<IJSRuntime>(Host);
             Services.AddScoped(_ => new HttpClient(Api));
-            Host.Answers["login"] = args =>
-            {
-                var password = (string)args[1];
-                ((DotNetObjectReference<DesktopAuthenticationService>)args[2]).Value
-                    .SetLoginResult(Api.Passwords.TryGetValue((string)args[0], out var user) && user.Password == password ? Jwt(user.Id) : "ERRORIncorrect username or password.");
-                return null;
-            };
+            Host.On("login", args => Auth(args[2]).SetLoginResult(
+                Api.Passwords.TryGetValue((string)args[0], out var user) && user.Password == (string)args[1] ? Jwt(user.Id) : "ERRORIncorrect username or password."));
         }
 
         public T Get<T>() => Services.GetRequiredService<T>();
+
+        /// <summary>The service behind the .NET reference the host is handed.</summary>
+        public static DesktopAuthenticationService Auth(object reference) => ((DotNetObjectReference<DesktopAuthenticationService>)reference).Value;
 
         public static string Jwt(int userId, int secondsValid = 3600)
         {
@@ -64,6 +62,8 @@ namespace QUALARA.Tests
         public Dictionary<string, string> Storage { get; } = new Dictionary<string, string>();
         public List<(string Name, object[] Args)> Calls { get; } = new List<(string, object[])>();
         public Dictionary<string, Func<object[], object>> Answers { get; } = new Dictionary<string, Func<object[], object>>();
+
+        public void On(string name, Action<object[]> answer) => Answers[name] = args => { answer(args); return null; };
 
         public IEnumerable<object[]> CallsTo(string name) => Calls.ToList().Where(x => x.Name == name).Select(x => x.Args);
 
@@ -92,7 +92,7 @@ namespace QUALARA.Tests
     public sealed class FakeApi : HttpMessageHandler
     {
         public Dictionary<string, Func<HttpRequestMessage, object>> Routes { get; } = new Dictionary<string, Func<HttpRequestMessage, object>>();
-        public Dictionary<string, (int Id, string Password)> Passwords { get; } = new Dictionary<string, (int, string)>();
+        public Dictionary<string, (int Id, string Password)> Passwords { get; } = new Dictionary<string, (int, string)>(StringComparer.OrdinalIgnoreCase);
         public List<HttpRequestMessage> Requests { get; } = new List<HttpRequestMessage>();
         public List<string> Bodies { get; } = new List<string>();
         public Func<HttpRequestMessage, bool> Offline { get; set; } = _ => false;
