@@ -12,7 +12,7 @@ fi
 [ -n "$NO_BROWSER" ] && exec tail -f "${SERVER_LOG:-/tmp/qualara-server.log}"
 command -v chromium > /dev/null || { apt-get update && apt-get install -y chromium; }
 exec chromium --no-sandbox --ignore-certificate-errors --no-first-run \
-    --disable-background-networking --disable-component-update --disable-sync \
+    --disable-background-networking --disable-component-update --disable-sync --autoplay-policy=no-user-gesture-required \
     --user-data-dir="${PROFILE:-$(mktemp -d)}" \
     --host-resolver-rules="MAP api.example 127.0.0.1:5443,MAP auth.example 127.0.0.1:5443,MAP ws2.prod.alerts.example 127.0.0.1:5443,MAP google.com 127.0.0.1:5443" \
     https://localhost:5443/index.html

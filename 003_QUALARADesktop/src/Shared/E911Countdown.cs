@@ -40,7 +40,7 @@ namespace QUALARA.Desktop.Shared
                 // because the timer is stopped only at zero inside that branch.
                 remaining--;
 
-                StateHasChanged();
+                InvokeAsync(StateHasChanged);
 
                 if (E911AlertBehavior == E911AlertBehavior.AskWithTimeout)
                 {
