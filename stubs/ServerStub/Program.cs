@@ -96,9 +96,9 @@ api.MapPost("/chat/{id:int}/send_message/", async (HttpContext c, int id) =>
         var file = (await c.Request.ReadFormAsync()).Files["file"] ?? throw new Refusal(400, "No file was sent.");
         using var bytes = new MemoryStream();
         await file.CopyToAsync(bytes);
-        var name = $"{Guid.NewGuid():N}-{Path.GetFileName(file.FileName)}";
-        store.Files[name] = (bytes.ToArray(), file.ContentType);
-        message = store.AddMessage(alert, user, Store.FileMessage, null, "https://api.example/media/chat/" + Uri.EscapeDataString(name));
+        var folder = Guid.NewGuid().ToString("N");
+        store.Files[folder] = (bytes.ToArray(), file.ContentType);
+        message = store.AddMessage(alert, user, Store.FileMessage, null, $"https://api.example/media/chat/{folder}/{Uri.EscapeDataString(Path.GetFileName(file.FileName))}");
     }
     else
     {
@@ -118,8 +118,8 @@ api.MapGet("/user/first-sso-sign-in", (HttpContext c) =>
     return Json(new { detail = "Account linked." });
 });
 
-app.MapGet("/media/chat/{name}", (string name) =>
-    store.Files.TryGetValue(name, out var file) ? Results.File(file.Bytes, file.Type, name.Substring(33)) : Results.NotFound());
+app.MapGet("/media/chat/{folder}/{name}", (string folder, string name) =>
+    store.Files.TryGetValue(folder, out var file) ? Results.File(file.Bytes, file.Type, name) : Results.NotFound());
 app.MapGet("/media/attachments/{name}", (string name) =>
     Results.File(Path.Combine(app.Environment.ContentRootPath, "media", "attachments", Path.GetFileName(name)), "application/octet-stream", name));
 
