@@ -72,7 +72,7 @@ namespace QUALARA.Core.ViewModels
             }
         }
 
-        public List<ActiveAlert> ActiveAlertsWithoutDelay => ActiveAlerts.Where(x => x.CanCancelUntil <= DateTime.Now).ToList();
+        public List<ActiveAlert> ActiveAlertsWithoutDelay => alertService.ActiveAlerts.Where(x => x.CanCancelUntil <= DateTime.Now).ToList();
 
         /// <summary>
         /// A user may have no company; only a company user gets the tray's silent alerts.

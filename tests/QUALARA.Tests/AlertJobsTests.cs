@@ -19,26 +19,11 @@ namespace QUALARA.Tests
 {
     public class AlertJobsTests
     {
-        private static Alert Raised(int id, AlertType type, int by = 9) => new Alert
-        {
-            Id = id, AlertType = type, AlertTypeId = type.Id, RaisingUserId = by, RaisingUser = new User { Id = by, FirstName = "Bob", LastName = "Stone" },
-            CreatedAt = DateTime.UtcNow, Messages = new List<Message>()
-        };
-
-        private static async Task<IRenderedComponent<Root>> RootOf(TestApp app)
-        {
-            var root = app.Render<Root>();
-            await TestApp.Until(() => app.Get<DesktopLogger>().Log.Any(m => m.Message.StartsWith("Web sockets error")));
-            await app.Get<INavigationService>().NavigateTo<MainViewModel>();
-            root.Render();
-            return root;
-        }
-
         [Fact]
         public async Task AlertListTabsAndHelpPopups()
         {
             using var app = await SignedIn(Type(1, "Lockdown"), Type(5, "Water leak"));
-            var root = await RootOf(app);
+            var root = await app.RenderRoot(main: true);
 
             Assert.DoesNotContain("disabled", root.Find(".alertListTabs").ClassName);
             root.FindAll(".alertListTabs div")[1].Click();
@@ -55,7 +40,7 @@ namespace QUALARA.Tests
         public async Task UserWithoutAlertsIsToldSo()
         {
             using var app = await SignedIn();
-            var root = await RootOf(app);
+            var root = await app.RenderRoot(main: true);
 
             Assert.Equal("No alerts available", root.Find(".noAlertsMessage").TextContent);
         }
@@ -82,7 +67,7 @@ namespace QUALARA.Tests
             medical.E911AlertBehavior = E911AlertBehavior.AskWithTimeout;
             using var app = await SignedIn(medical);
             app.Api.Routes["POST chat/"] = _ => Raised(61, medical, Ann.Id);
-            var root = await RootOf(app);
+            var root = await app.RenderRoot(main: true);
 
             root.FindAll(".alertListTabs div")[1].Click();
             root.Find(".alertView").Click();
@@ -111,7 +96,7 @@ namespace QUALARA.Tests
         public async Task CancellableAlertIsRefusedWhileOffline()
         {
             using var app = await SignedIn(Type(2, "Panic", timeout: 10));
-            var root = await RootOf(app);
+            var root = await app.RenderRoot(main: true);
             app.Api.Offline = r => r.RequestUri.Host == "google.com";
 
             await app.Get<IRetryQueue>().CheckNetworkState(0, 0);
@@ -147,9 +132,9 @@ namespace QUALARA.Tests
         {
             var lockdown = Type(1, "Lockdown");
             using var app = await SignedIn(lockdown);
-            var root = await RootOf(app);
+            var root = await app.RenderRoot(main: true);
             var relay = app.Get<IMessageRelay>();
-            app.Api.Get("chat/70", Raised(70, lockdown));
+            app.Api.Get("chat/70", Raised(70, lockdown, 9));
 
             relay.Publish(new AlertRaisedMessage { Type = "raiseAlert", Payload = new AlertRaisedMessagePayload { AlertId = 70, Displayed = true } });
 
@@ -170,7 +155,7 @@ namespace QUALARA.Tests
             using var app = await SignedIn(lockdown);
             var settings = app.Get<SettingsViewModel>();
             var before = app.Get<IAlertService>().LastSynchronization;
-            app.Api.Get("chat?active=true", new { count = 1, results = new[] { Raised(71, lockdown) } });
+            app.Api.Get("chat?active=true", new { count = 1, results = new[] { Raised(71, lockdown, 9) } });
             await Task.Delay(20);
 
             await settings.Synchronize.ExecuteCommand();

@@ -23,23 +23,32 @@ namespace QUALARA.Tests
             ButtonSettings = new AlertTypeButtonSettings { BackgroundColor = "#f00", TextColor = "#fff" }
         };
 
-        public static async Task<TestApp> SignedIn(params AlertType[] alerts)
+        public static Task<TestApp> SignedIn(params AlertType[] alerts) => SignedInAs(Ann, alerts);
+
+        public static async Task<TestApp> SignedInAs(User user, params AlertType[] alerts)
         {
             var app = new TestApp();
-            app.Api.SignUp(Ann, "Secret1!", alerts);
-            var login = app.Get<LoginViewModel>();
+            app.Api.SignUp(user, "Secret1!", alerts);
             app.Get<AlertListViewModel>();
-            login.Username = Ann.Email;
-            login.Password = "Secret1!";
-            await login.Login.ExecuteCommand();
-            await TestApp.Until(() => app.Get<IAlertService>().LastSynchronization != null);
+            await LogIn(app, user);
             return app;
         }
 
-        private static Alert Raised(int id, AlertType type) => new Alert
+        /// <summary>Signs in through the login view model with the password SignUp gave.</summary>
+        public static async Task LogIn(TestApp app, User user)
         {
-            Id = id, AlertType = type, AlertTypeId = type.Id, RaisingUserId = Ann.Id, RaisingUser = Ann, CreatedAt = DateTime.UtcNow,
-            EmergencyPhoneNumber = type.CallsE911 ? "911" : null, Messages = new List<Message>()
+            var login = app.Get<LoginViewModel>();
+            login.Username = user.Email;
+            login.Password = "Secret1!";
+            await login.Login.ExecuteCommand();
+            await TestApp.Until(() => app.Get<IAlertService>().LastSynchronization != null);
+        }
+
+        /// <summary>An active alert of the type, raised by Ann or by Bob (any other id).</summary>
+        public static Alert Raised(int id, AlertType type, int by = 4) => new Alert
+        {
+            Id = id, AlertType = type, AlertTypeId = type.Id, RaisingUserId = by, RaisingUser = by == Ann.Id ? Ann : new User { Id = by, FirstName = "Bob", LastName = "Stone" },
+            CreatedAt = DateTime.UtcNow, EmergencyPhoneNumber = type.CallsE911 ? "911" : null, Messages = new List<Message>()
         };
 
         [Fact]

@@ -47,9 +47,7 @@ namespace QUALARA.Tests
             };
             app.Api.Get("chat?active=true", new { count = 1, results = new[] { alert } });
             app.Api.Routes["POST chat/80/send_message/"] = _ => new HttpResponseMessage(System.Net.HttpStatusCode.Created);
-            var root = app.Render<Root>();
-            await TestApp.Until(() => app.Get<DesktopLogger>().Log.Any(m => m.Message.StartsWith("Web sockets error")));
-            await app.Get<INavigationService>().NavigateTo<MainViewModel>();
+            var root = await app.RenderRoot(main: true);
             await app.Get<IAlertService>().Synchronize();
             root.Render();
             root.FindAll(".activeAlertItem button").Single(b => b.TextContent == "Open chat").Click();

@@ -5,20 +5,13 @@ using Newtonsoft.Json.Linq;
 using QUALARA.Core.Interfaces;
 using QUALARA.Core.Models.DTO;
 using QUALARA.Desktop.Pages;
-using QUALARA.Desktop.Services;
 using static QUALARA.Tests.AlertServiceTests;
 
 namespace QUALARA.Tests
 {
     public class SignInTests
     {
-        private static async Task<IRenderedComponent<Root>> Start(TestApp app)
-        {
-            var root = app.Render<Root>();
-            // Root subscribes to the relay once its socket has tried to connect.
-            await TestApp.Until(() => app.Get<DesktopLogger>().Log.Any(m => m.Message.StartsWith("Web sockets error")));
-            return root;
-        }
+        private static Task<IRenderedComponent<Root>> Start(TestApp app) => app.RenderRoot(main: false);
 
         private static async Task SignIn(IRenderedComponent<Root> root, string email, string password, bool remember = false)
         {

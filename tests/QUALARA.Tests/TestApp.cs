@@ -10,8 +10,11 @@ using Bunit;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
+using QUALARA.Core.Interfaces;
 using QUALARA.Core.Models.DTO;
+using QUALARA.Core.ViewModels;
 using QUALARA.Desktop;
+using QUALARA.Desktop.Pages;
 using QUALARA.Desktop.Services;
 
 namespace QUALARA.Tests
@@ -35,6 +38,20 @@ namespace QUALARA.Tests
         }
 
         public T Get<T>() => Services.GetRequiredService<T>();
+
+        /// <summary>Renders Root as Program does, once it has subscribed; main opens the main screen.</summary>
+        public async Task<IRenderedComponent<Root>> RenderRoot(bool main)
+        {
+            var root = Render<Root>();
+            // Root subscribes to the relay once its socket has tried to connect.
+            await Until(() => Get<DesktopLogger>().Log.Any(m => m.Message.StartsWith("Web sockets error")));
+            if (main)
+            {
+                await Get<INavigationService>().NavigateTo<MainViewModel>();
+                root.Render();
+            }
+            return root;
+        }
 
         /// <summary>The service behind the .NET reference the host is handed.</summary>
         public static DesktopAuthenticationService Auth(object reference) => ((DotNetObjectReference<DesktopAuthenticationService>)reference).Value;

@@ -65,7 +65,7 @@ namespace QUALARA.Desktop.ViewModels
             }
             );
 
-            CheckForUpdates = new Command(CheckForUpdatesAsync);
+            CheckForUpdates = new Command(CheckForUpdatesAsync, () => IsUpdateOn);
         }
 
         private async Task SetUpdateStatusAsync(bool isUpdateOn)
