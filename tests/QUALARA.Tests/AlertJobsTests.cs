@@ -13,7 +13,7 @@ using QUALARA.Core.ViewModels;
 using QUALARA.Desktop.Pages;
 using QUALARA.Desktop.Services;
 using QUALARA.Desktop.Shared;
-using static QUALARA.Tests.AlertServiceTests;
+using static QUALARA.Tests.Given;
 
 namespace QUALARA.Tests
 {

@@ -11,7 +11,7 @@ using QUALARA.Core.Models.Messages;
 using QUALARA.Core.ViewModels;
 using QUALARA.Desktop.Pages;
 using QUALARA.Desktop.Services;
-using static QUALARA.Tests.AlertServiceTests;
+using static QUALARA.Tests.Given;
 
 namespace QUALARA.Tests
 {

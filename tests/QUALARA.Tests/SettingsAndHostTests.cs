@@ -12,7 +12,7 @@ using QUALARA.Core.Models.Messages;
 using QUALARA.Core.ViewModels;
 using QUALARA.Desktop.Services;
 using QUALARA.Desktop.Shared;
-using static QUALARA.Tests.AlertServiceTests;
+using static QUALARA.Tests.Given;
 
 namespace QUALARA.Tests
 {

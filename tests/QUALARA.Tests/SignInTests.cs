@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using QUALARA.Core.Interfaces;
 using QUALARA.Core.Models.DTO;
 using QUALARA.Desktop.Pages;
-using static QUALARA.Tests.AlertServiceTests;
+using static QUALARA.Tests.Given;
 
 namespace QUALARA.Tests
 {

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using QUALARA.Core.Interfaces;
 using QUALARA.Core.ViewModels;
-using static QUALARA.Tests.AlertServiceTests;
+using static QUALARA.Tests.Given;
 
 namespace QUALARA.Tests
 {
