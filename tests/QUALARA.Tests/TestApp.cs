@@ -44,7 +44,7 @@ namespace QUALARA.Tests
         {
             var root = Render<Root>();
             // Root subscribes to the relay once its socket has tried to connect.
-            await Until(() => Get<DesktopLogger>().Log.Any(m => m.Message.StartsWith("Web sockets error")));
+            await Until(() => Get<DesktopLogger>().Log.Any(m => m.Message.StartsWith("Web sockets error")), 30);
             if (main)
             {
                 await Get<INavigationService>().NavigateTo<MainViewModel>();
