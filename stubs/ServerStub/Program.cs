@@ -24,6 +24,7 @@ var app = builder.Build();
 var store = app.Services.GetRequiredService<Store>();
 var tokens = app.Services.GetRequiredService<Tokens>();
 var realtime = app.Services.GetRequiredService<Realtime>();
+var signIn = app.Services.GetRequiredService<SignIn>();
 var probeUp = true;
 
 app.UseCors();
@@ -52,7 +53,7 @@ app.Map("/ws", async context =>
     await realtime.Serve(await context.WebSockets.AcceptWebSocketAsync());
 });
 app.MapGet("/host.js", () => Results.File(Path.GetFullPath(Path.Combine(app.Environment.ContentRootPath, "..", "host.js")), "text/javascript"));
-app.Services.GetRequiredService<SignIn>().Map(app);
+signIn.Map(app);
 
 var api = app.MapGroup("/api/v2");
 api.MapGet("/user/{id:int}/", (HttpContext c, int id) => { Caller(c); return Json(store.User(id)); });
@@ -109,7 +110,7 @@ api.MapPost("/chat/{id:int}/send_message/", async (HttpContext c, int id) =>
     await realtime.Push(store.Concerned(alert), "chatMessage", message);
     return Json(message, 201);
 });
-api.MapGet("/sso-providers/get-company-sso-provider", (string email) => Json(new { provider = app.Services.GetRequiredService<SignIn>().Provider(email) }));
+api.MapGet("/sso-providers/get-company-sso-provider", (string email) => Json(new { provider = signIn.Provider(email) }));
 api.MapGet("/user/first-sso-sign-in", (HttpContext c) =>
 {
     var account = store.Account(tokens.Read(Bearer(c))?.Value<string>("email"));
