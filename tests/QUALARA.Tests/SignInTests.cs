@@ -41,7 +41,7 @@ namespace QUALARA.Tests
         }
 
         [Fact]
-        public async Task RememberedUserSignsInAgainAsTyped()
+        public async Task RememberedUserSignsInAgainLowerCased()
         {
             using var first = new TestApp();
             first.Api.SignUp(Ann, "Secret1!");
@@ -54,7 +54,7 @@ namespace QUALARA.Tests
             await Start(reloaded);
 
             await TestApp.Until(() => reloaded.Get<INavigationService>().Current == "/Main");
-            Assert.Equal("Ann@School.example", reloaded.Host.Storage["RememberedUser"]);
+            Assert.Equal("ann@school.example", reloaded.Host.Storage["RememberedUser"]);
         }
 
         [Fact]

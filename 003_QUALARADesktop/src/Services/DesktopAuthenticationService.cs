@@ -278,7 +278,7 @@ namespace QUALARA.Desktop.Services
                 await apiClient.UpdateUser(CurrentUser);
             }
 
-            username = username.Trim();
+            username = username.Trim().ToLower();
             if (rememberUser) await credentialsManager.SetRememberedUser(username, password);
 
             await SetAdditionalCompanyData();
