@@ -149,6 +149,20 @@ namespace QUALARA.Tests
         }
 
         [Fact]
+        public async Task UnreachableSocketWaitsForTheReconnectTimer()
+        {
+            using var app = new TestApp();
+            app.Api.SignUp(Ann, "Secret1!");
+            await app.RenderRoot(main: false);
+
+            await LogIn(app, Ann);
+            await Task.Delay(1500);
+
+            // One attempt at start and one at sign-in; the next waits for the reconnect timer.
+            Assert.Equal(2, app.Get<DesktopLogger>().Log.Count(m => m.Message.StartsWith("Web sockets error")));
+        }
+
+        [Fact]
         public async Task SynchronizeNowReloadsTheAlerts()
         {
             var lockdown = Type(1, "Lockdown");

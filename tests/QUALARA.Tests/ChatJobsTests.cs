@@ -150,6 +150,8 @@ namespace QUALARA.Tests
         {
             var (app, root) = await ChatOpen(latitude: 39.78);
             using var _ = app;
+            // A comma is this culture's decimal separator; the map URL still takes points.
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 
             root.FindAll("button").Single(b => b.TextContent == "Open map").Click();
 

@@ -100,8 +100,14 @@ namespace QUALARA.Desktop.Services
         public async Task Connect()
         {
             Connecting = true;
-            await _jsRuntime.InvokeVoidAsync("connectAinaButton");
-            Connecting = false;
+            try
+            {
+                await _jsRuntime.InvokeVoidAsync("connectAinaButton");
+            }
+            finally
+            {
+                Connecting = false;
+            }
             DeviceConnected = await _jsRuntime.InvokeAsync<bool>("isDeviceConnected");
             if (DeviceConnected)
             {

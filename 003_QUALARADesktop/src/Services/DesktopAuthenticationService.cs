@@ -258,7 +258,7 @@ namespace QUALARA.Desktop.Services
 
         public override async Task ExecuteSsoLogin(string token, string refreshToken = null)
         {
-            await DoSsoLogin(token, refreshToken);
+            if ((await DoSsoLogin(token, refreshToken)).Error) return;
             await navigation.NavigateTo<MainViewModel>();
             _ssoUserState = SsoAuthState.SsoUserLoggedIn;
         }

@@ -1,5 +1,6 @@
 using QUALARA.Core.Models.Messages;
 using QUALARA.Core.Interfaces;
+using System;
 using System.Threading.Tasks;
 
 namespace QUALARA.Desktop.Services
@@ -10,7 +11,7 @@ namespace QUALARA.Desktop.Services
         public DesktopMapLauncher(IMessageRelay messageRelay) => this.messageRelay = messageRelay;
         public Task LaunchMap(double latitude, double longitude)
         {
-            messageRelay.Publish(new OpenUrlMessage { IsWebPanel = false, Url = $"https://google.com/maps/place/{latitude}+{longitude}" });
+            messageRelay.Publish(new OpenUrlMessage { IsWebPanel = false, Url = FormattableString.Invariant($"https://google.com/maps/place/{latitude}+{longitude}") });
             messageRelay.Publish(new MapLaunchedMessage());
             return Task.CompletedTask;
         }

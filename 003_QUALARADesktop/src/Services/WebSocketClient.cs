@@ -110,8 +110,8 @@ namespace QUALARA.Desktop.Services
         {
             await Initialize();
             // The token is sent as a plain text frame and serves as the authentication for the
-            // connection.
-            if (authenticationService.Token != null)
+            // connection, only once the socket is open.
+            if (authenticationService.Token != null && ws.State == WebSocketState.Open)
                 await Send(authenticationService.Token);
             // Timers are reset even if Initialize failed, so the reconnect timer retries about 65
             // seconds later.
@@ -138,10 +138,14 @@ namespace QUALARA.Desktop.Services
 
         private async Task Listen()
         {
+            // The loop keeps the socket and token source it started with, so a reconnect that
+            // replaces the fields leaves this loop to end on its own.
+            var socket = ws;
+            var tokenSource = cancellationTokenSource;
             try
             {
                 var buffer = new ArraySegment<byte>(new byte[2048]);
-                while (!cancellationTokenSource.IsCancellationRequested)
+                while (!tokenSource.IsCancellationRequested)
                 {
                     // A frame may arrive in several 2048-byte chunks, which are gathered here
                     // until EndOfMessage.
@@ -149,7 +153,7 @@ namespace QUALARA.Desktop.Services
                     WebSocketReceiveResult result;
                     do
                     {
-                        result = await ws.ReceiveAsync(buffer, cancellationTokenSource.Token);
+                        result = await socket.ReceiveAsync(buffer, tokenSource.Token);
                         ms.Write(buffer.Array, buffer.Offset, result.Count);
                     } while (!result.EndOfMessage);
                     if (result.MessageType == WebSocketMessageType.Close)

@@ -119,7 +119,7 @@ namespace QUALARA.Desktop.Shared
                 builder.CloseElement();
                 builder.AddMarkupContent(42, " ");
                 builder.OpenElement(43, "span");
-                builder.AddContent(44, payload.CreatedAt.Date != DateTime.Today
+                builder.AddContent(44, payload.CreatedAt.ToLocalTime().Date != DateTime.Today
                     ? payload.CreatedAt.ToLocalTime().ToShortDateString()
                     : null);
                 builder.AddMarkupContent(45, " ");

@@ -17,6 +17,7 @@ namespace QUALARA.Desktop.Shared
         private IMessageRelay MessageRelay { get; set; }
         
         private bool apiError = false;
+        private int apiErrors;
 
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
@@ -47,11 +48,11 @@ namespace QUALARA.Desktop.Shared
             MessageRelay.Subscribe<ApiErrorMessage>(async _ => await InvokeAsync(async () => 
             { 
                 apiError = true;
+                var error = ++apiErrors;
                 StateHasChanged();
-                // Several errors inside three seconds overlap, and the first delay to finish
-                // clears the badge early.
+                // Only the latest error's delay clears the badge, three seconds after it.
                 await Task.Delay(3000);
-                apiError = false;
+                if (error == apiErrors) apiError = false;
                 StateHasChanged();
             }));
         }

@@ -43,9 +43,8 @@ namespace QUALARA.Desktop.Shared
                 __builder.CloseElement();
                 __builder.AddMarkupContent(19, "\r\n                        ");
                 __builder.OpenElement(20, "span");
-                // The date is omitted for messages from today. The check uses the raw CreatedAt
-                // date, while display uses local time, so near midnight the two can disagree.
-                __builder.AddContent(21, m.Payload.CreatedAt.Date == System.DateTime.Today ? null : m.Payload.CreatedAt.ToLocalTime().ToShortDateString());
+                // The date is omitted for messages from today, in local time like the display.
+                __builder.AddContent(21, m.Payload.CreatedAt.ToLocalTime().Date == System.DateTime.Today ? null : m.Payload.CreatedAt.ToLocalTime().ToShortDateString());
                 __builder.AddMarkupContent(22, "\r\n                            ");
                 __builder.AddContent(23, m.Payload.CreatedAt.ToLocalTime().ToShortTimeString());
                 __builder.CloseElement();

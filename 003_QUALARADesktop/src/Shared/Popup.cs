@@ -103,13 +103,13 @@ namespace QUALARA.Desktop.Shared
                 StateHasChanged();
             });
 
-            // Hide is followed by InvokeAsync because E911Countdown publishes this message from a
+            // Hide runs through InvokeAsync because E911Countdown publishes this message from a
             // timer thread.
-            MessageRelay.Subscribe<HidePopupMessage>(_ =>
+            MessageRelay.Subscribe<HidePopupMessage>(_ => InvokeAsync(() =>
             {
                 Hide();
-                InvokeAsync(StateHasChanged);
-            });
+                StateHasChanged();
+            }));
         }
 
         /// <summary>

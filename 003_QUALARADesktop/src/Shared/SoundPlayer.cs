@@ -1,6 +1,7 @@
 using QUALARA.Core.Interfaces;
 using QUALARA.Core.Models.Messages;
 using Microsoft.AspNetCore.Components;
+using System;
 using System.Threading;
 
 namespace QUALARA.Desktop.Shared
@@ -9,20 +10,24 @@ namespace QUALARA.Desktop.Shared
     /// Plays the high or low alert sound through an autoplay audio element, then removes it after 8
     /// seconds.
     /// </summary>
-    public class SoundPlayer : ComponentBase
+    public class SoundPlayer : ComponentBase, IDisposable
     {
         [Inject]
         private IMessageRelay MessageRelay { get; set; }
 
         Timer timer;
+        IDisposable subscription;
 
         private string alert = null;
+        private int played;
 
         protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
         {
             if (alert != null)
             {
                 __builder.OpenElement(0, "audio");
+                // A new key for each request makes a new element, so a repeated sound plays again.
+                __builder.SetKey(played);
                 __builder.AddAttribute(1, "autoplay");
                 __builder.AddAttribute(2, "src", "./media/" + alert);
                 __builder.CloseElement();
@@ -38,12 +43,13 @@ namespace QUALARA.Desktop.Shared
                     StateHasChanged();
                 }));
 
-            MessageRelay.Subscribe<PlayAlertSoundMessage>(msg =>
+            subscription = MessageRelay.Subscribe<PlayAlertSoundMessage>(msg =>
             {
                 InvokeAsync(() =>
                 {
                     // A new sound replaces the current one.
                     alert = msg.HighAlert ? "high_alert.mp3" : "low_alert.mp3";
+                    played++;
                     StateHasChanged();
                 });
 
@@ -51,6 +57,12 @@ namespace QUALARA.Desktop.Shared
                 // playback rather than cutting it short.
                 timer.Change(8000, Timeout.Infinite);
             });
+        }
+
+        public void Dispose()
+        {
+            subscription.Dispose();
+            timer.Dispose();
         }
     }
 }
