@@ -1,9 +1,11 @@
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Bunit;
 using Newtonsoft.Json.Linq;
 using QUALARA.Core.Interfaces;
 using QUALARA.Core.Models.DTO;
+using QUALARA.Core.ViewModels;
 using QUALARA.Desktop.Pages;
 using static QUALARA.Tests.Given;
 
@@ -114,6 +116,29 @@ namespace QUALARA.Tests
         }
 
         [Fact]
+        public async Task StoredSsoSessionResumesUnlessRefusedAndEndsOffline()
+        {
+            using var app = new TestApp();
+            app.Api.SignUp(Ann, "Secret1!");
+            app.Host.Storage["SavedToken"] = TestApp.Jwt(Ann.Id);
+            app.Host.Storage["SavedRefreshToken"] = "refresh";
+            await Start(app);
+            await TestApp.Until(() => app.Get<INavigationService>().Current == "/Main");
+
+            // The sign-in service cannot be reached, so the token is not revoked; the session ends all the same.
+            await app.Get<IAuthenticationService>().LogoutAsync();
+            Assert.Equal("/", app.Get<INavigationService>().Current);
+            Assert.Null(app.Get<IAuthenticationService>().CurrentUser);
+            Assert.False(app.Host.Storage.ContainsKey("SavedToken"));
+
+            using var refused = new TestApp();
+            refused.Host.Storage["SavedToken"] = TestApp.Jwt(Ann.Id);
+            await Start(refused);
+            await TestApp.Until(() => refused.Api.Requests.Any(r => r.RequestUri.AbsolutePath.EndsWith("/user/4/")) && !refused.Get<LoginViewModel>().IsBusy);
+            Assert.Equal("/", refused.Get<INavigationService>().Current);
+        }
+
+        [Fact]
         public async Task ExpiredTokenSignsInAgainWithTheKeptPassword()
         {
             using var app = await SignedIn();
@@ -143,6 +168,24 @@ namespace QUALARA.Tests
             Assert.Empty(app.Get<IAlertService>().Alerts);
             Assert.Single(app.Host.CallsTo("logout"));
             Assert.Null(app.Host.CallsTo("updateTrayMenu").Last()[2]);
+        }
+
+        [Fact]
+        public async Task LogoutDuringSynchronizeStaysSignedOut()
+        {
+            using var app = await SignedIn();
+            var auth = app.Get<IAuthenticationService>();
+            var asked = new TaskCompletionSource();
+            var answer = new SemaphoreSlim(0);
+            app.Api.Routes["GET user/4/"] = _ => { asked.TrySetResult(); answer.Wait(); return Ann; };
+
+            var synchronize = Task.Run(auth.Synchronize);
+            await asked.Task;
+            await auth.LogoutAsync();
+            answer.Release();
+            await synchronize;
+
+            Assert.Null(auth.CurrentUser);
         }
 
         [Fact]

@@ -33,8 +33,10 @@ namespace QUALARA.Core.Services
         public static int Group_Admin_Permission_Level = 3;
         public static int Company_Admin_Permission_Level = 4;
 
-        public IEnumerable<AlertType> Alerts => this.alerts;
-        public IEnumerable<ActiveAlert> ActiveAlerts => this.activeAlerts;
+        // Readers get copies taken under the list's lock, because a timer tick synchronizes on a
+        // pool thread while handlers and the UI read and change the same lists.
+        public IEnumerable<AlertType> Alerts { get { lock (this.alerts) return this.alerts.ToList(); } }
+        public IEnumerable<ActiveAlert> ActiveAlerts { get { lock (this.activeAlerts) return this.activeAlerts.ToList(); } }
 
         public DateTime? LastSynchronization { get; private set; }
 
@@ -57,13 +59,13 @@ namespace QUALARA.Core.Services
                 this.synchronizationTimer.Change(-1, -1);
                 // Only alerts still inside their cancellation window have tokens cancelled; the
                 // list is copied first because the collection is cleared right after.
-                foreach (var alert in this.activeAlerts.Where(x => x.CanCancelUntil > DateTime.Now).ToList())
+                foreach (var alert in this.ActiveAlerts.Where(x => x.CanCancelUntil > DateTime.Now).ToList())
                 {
                     if (!alert.TokenSource.IsCancellationRequested)
                         alert.TokenSource.Cancel();
                 }
-                this.alerts.Clear();
-                this.activeAlerts.Clear();
+                lock (this.alerts) this.alerts.Clear();
+                lock (this.activeAlerts) this.activeAlerts.Clear();
                 this.messageRelay.Publish(new AlertsChangedMessage());
                 this.messageRelay.Publish(new AlertsChangedMessage() { Active = true });
                 this.messageRelay.Publish(LogMessage.Info("Logging out"));
@@ -71,7 +73,7 @@ namespace QUALARA.Core.Services
 
             this.messageRelay.Subscribe<ChatMessage>(msg =>
             {
-                var alert = this.activeAlerts.FirstOrDefault(x => x.Id == msg.Payload.AlertId);
+                var alert = this.ActiveAlerts.FirstOrDefault(x => x.Id == msg.Payload.AlertId);
                 if (alert != null)
                 {
                     // Chat messages are deduplicated by payload id, so a message delivered twice
@@ -89,7 +91,7 @@ namespace QUALARA.Core.Services
                 // messages for the same alert cannot both add it. Every early return must release
                 // it first.
                 await this.alertSemaphore.WaitAsync();
-                if (this.activeAlerts.Any(x => x.Id == msg.Payload.AlertId))
+                if (this.ActiveAlerts.Any(x => x.Id == msg.Payload.AlertId))
                 {
                     this.alertSemaphore.Release();
                     return;
@@ -100,13 +102,13 @@ namespace QUALARA.Core.Services
 
                 // An alert is skipped when the fetch fails or when an active alert of the same
                 // type already exists, so each alert type is listed as active at most once.
-                if (alert.Error || this.activeAlerts.Any(x => x.Alert.Id == alert.Value.AlertTypeId))
+                if (alert.Error || this.ActiveAlerts.Any(x => x.Alert.Id == alert.Value.AlertTypeId))
                 {
                     this.alertSemaphore.Release();
                     return;
                 }
 
-                this.activeAlerts.Add(ActiveAlert.FromAlert(alert.Value, userId));
+                lock (this.activeAlerts) this.activeAlerts.Add(ActiveAlert.FromAlert(alert.Value, userId));
 
                 // The sound plays only for alerts raised by other users, only when the
                 // notification is marked as displayed, and only when the setting allows it.
@@ -123,11 +125,11 @@ namespace QUALARA.Core.Services
                 this.messageRelay.Publish(LogMessage.Info(
                     $"AlertEndedMessage received (alert id {msg.Payload})"));
 
-                var alert = this.activeAlerts.FirstOrDefault(x => x.Id == msg.Payload);
+                var alert = this.ActiveAlerts.FirstOrDefault(x => x.Id == msg.Payload);
                 if (alert == null)
                     return;
 
-                this.activeAlerts.Remove(alert);
+                lock (this.activeAlerts) this.activeAlerts.Remove(alert);
                 this.messageRelay.Publish(new AlertsChangedMessage() { Active = true });
             });
 
@@ -185,7 +187,7 @@ namespace QUALARA.Core.Services
 
         public async Task<bool> RaiseAlert(int alertId, int hardwareButton = 0)
         {
-            var activeAlert = this.activeAlerts.Find(x => x.Alert.Id == alertId);
+            var activeAlert = this.ActiveAlerts.FirstOrDefault(x => x.Alert.Id == alertId);
             if (activeAlert != null)
             {
                 this.messageRelay.Publish(new ShowChatMessage(activeAlert.Id));
@@ -193,7 +195,7 @@ namespace QUALARA.Core.Services
             }
 
             this.messageRelay.Publish(LogMessage.Info($"Raising alert {alertId}"));
-            var alert = this.alerts?.FirstOrDefault(x => x.Id == alertId);
+            var alert = this.Alerts?.FirstOrDefault(x => x.Id == alertId);
             if (alert == null)
                 return false;
 
@@ -261,7 +263,7 @@ namespace QUALARA.Core.Services
             // The list is checked again under the semaphore because a synchronization or a second
             // button press may have added the same alert type while this call waited on the delay
             // or on the location lookup.
-            activeAlert = this.activeAlerts.Find(x => x.Alert.Id == alertId);
+            activeAlert = this.ActiveAlerts.FirstOrDefault(x => x.Alert.Id == alertId);
             if (activeAlert != null)
             {
                 this.raiseAlertSemaphore.Release();
@@ -351,7 +353,7 @@ namespace QUALARA.Core.Services
             var alertTypes = await this.apiClient.GetAlerts(this.authenticationService.CurrentUser.Id);
             // A null result, or no match for the alert type id, leaves alertType null, and the
             // checks below then throw into the catch.
-            var alertType = alertTypes.Value.SingleOrDefault(x => x.Id == alertTypeId);
+            var alertType = alertTypes.Value?.SingleOrDefault(x => x.Id == alertTypeId);
 
             try
             {
@@ -395,7 +397,7 @@ namespace QUALARA.Core.Services
             var alertsResult = await this.apiClient.GetAlerts(userId);
             if (!alertsResult.Error)
             {
-                alerts.Clear();
+                lock (alerts) alerts.Clear();
                 var alertItems = alertsResult.Value;
                 var currentSelectedLocation = this.settingsService.Settings.SelectedLocation;
 
@@ -407,12 +409,12 @@ namespace QUALARA.Core.Services
                     alertItems = filteredAlertsByLocationId.ToList();
                 }
 
-                alerts.AddRange(alertItems);
+                lock (alerts) alerts.AddRange(alertItems);
                 this.LastSynchronization = DateTime.Now;
                 this.messageRelay.Publish(new AlertsChangedMessage());
                 if (!configuration.IsMobile)
                     this.messageRelay.Publish(LogMessage.Info("Found alert types: " +
-                        string.Join(", ", alerts.Select(x => $"{x.Id} ({x.CanBeLoweredByRaisingUser})"))));
+                        string.Join(", ", this.Alerts.Select(x => $"{x.Id} ({x.CanBeLoweredByRaisingUser})"))));
             }
         }
 
@@ -423,7 +425,7 @@ namespace QUALARA.Core.Services
             {
                 // Only the first new alert id is announced; every new alert still enters the list
                 // through the replacement below.
-                var newActiveAlertsAppeared = activeAlertsResult.Value.Select(x => x.Id).Except(this.activeAlerts.Select(x => x.Id));
+                var newActiveAlertsAppeared = activeAlertsResult.Value.Select(x => x.Id).Except(this.ActiveAlerts.Select(x => x.Id));
                 if (newActiveAlertsAppeared.Any())
                 {
                     var newestRaisedAlertId = newActiveAlertsAppeared.First();
@@ -441,13 +443,16 @@ namespace QUALARA.Core.Services
 
                 // The local list is replaced wholesale by the server's list, so alerts added
                 // locally by a message handler survive only if the server reports them.
-                this.activeAlerts.Clear();
-                this.activeAlerts.AddRange(activeAlertsResult.Value.Select(x => ActiveAlert.FromAlert(x, userId)));
+                lock (this.activeAlerts)
+                {
+                    this.activeAlerts.Clear();
+                    this.activeAlerts.AddRange(activeAlertsResult.Value.Select(x => ActiveAlert.FromAlert(x, userId)));
+                }
                 this.LastSynchronization = DateTime.Now;
                 this.messageRelay.Publish(new AlertsChangedMessage() { Active = true });
-                if (!this.configuration.IsMobile && this.activeAlerts.Count > 0)
+                if (!this.configuration.IsMobile && this.ActiveAlerts.Any())
                     this.messageRelay.Publish(LogMessage.Info("Found alerts: " +
-                        string.Join(", ", this.activeAlerts.Select(x => $"{x.Id} of type {x.Alert.Id} by {x.RaisingUserId}"))));
+                        string.Join(", ", this.ActiveAlerts.Select(x => $"{x.Id} of type {x.Alert.Id} by {x.RaisingUserId}"))));
             }
         }
 

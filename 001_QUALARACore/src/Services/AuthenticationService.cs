@@ -75,6 +75,11 @@ namespace QUALARA.Core.Services
                 {
                     await cognitoClient.RevokeCognitoToken(SsoRefreshToken, configuration.CognitoClientId);
                 }
+                catch (Exception e)
+                {
+                    // A failed revocation, for example offline, still ends the session here.
+                    messageRelay.Publish(LogMessage.Info($"Failed to revoke the SSO token. Error: {e.Message}"));
+                }
                 finally
                 {
                     await credentialsManager.ClearAuthTokens();
@@ -103,7 +108,8 @@ namespace QUALARA.Core.Services
             try
             {
                 var userResponse = await apiClient.GetCurrentUser();
-                if (!userResponse.Error)
+                // A reply that arrives after logout is dropped, so the user stays signed out.
+                if (!userResponse.Error && CurrentUser != null)
                 {
                     CurrentUser = userResponse.Value;
                     messageRelay.Publish(new UserUpdatedMessage());

@@ -56,12 +56,12 @@ namespace QUALARA.Core.Services
 
         public async Task<HttpResponseMessage> RevokeCognitoToken(string token, string clientId, string clientSecret = null)
         {
-            // The Basic header is set on the shared client, but revoke posts through
-            // CallCognitoApi, which does not use that client.
+            // With a client secret, the revoke request itself carries the Basic credentials.
+            AuthenticationHeaderValue authorization = null;
             if (!string.IsNullOrEmpty(clientSecret))
             {
                 string basicAuthHeaderValue = Convert.ToBase64String(Encoding.UTF8.GetBytes(clientId + ":" + clientSecret));
-                _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", basicAuthHeaderValue);
+                authorization = new AuthenticationHeaderValue("Basic", basicAuthHeaderValue);
             }
 
             var postData = new List<KeyValuePair<string, string>>
@@ -70,7 +70,7 @@ namespace QUALARA.Core.Services
                 new KeyValuePair<string, string>("client_id", clientId),
             };
 
-            return await CallCognitoApi(HttpMethod.Post, revokeTokenEndpoint, postData);
+            return await CallCognitoApi(HttpMethod.Post, revokeTokenEndpoint, postData, authorization);
         }
 
         public async Task<HttpResponseMessage> GetUserFirstSsoSignIn(string idToken)
@@ -90,12 +90,13 @@ namespace QUALARA.Core.Services
             return await _httpClient.GetAsync(apiUrl);
         }
 
-        private async Task<HttpResponseMessage> CallCognitoApi(HttpMethod method, string url, List<KeyValuePair<string, string>> formData)
+        private async Task<HttpResponseMessage> CallCognitoApi(HttpMethod method, string url, List<KeyValuePair<string, string>> formData, AuthenticationHeaderValue authorization = null)
         {
             try
             {
                 using (var httpClient = new HttpClient())
                 {
+                    httpClient.DefaultRequestHeaders.Authorization = authorization;
                     var content = new FormUrlEncodedContent(formData);
                     // The content headers are cleared and Content-Type is re-added without a
                     // charset parameter.

@@ -39,7 +39,7 @@ namespace QUALARA.Core.Services
             this.messageRelay.Subscribe<LogoutMessage>(_ =>
             {
                 retryTimer.Change(Timeout.Infinite, Timeout.Infinite);
-                queueItems.Clear();
+                lock (queueItems) queueItems.Clear();
                 retryDeadline = null;
             });
 
@@ -56,11 +56,12 @@ namespace QUALARA.Core.Services
                     this.messageRelay.Publish(new NetworkChangedMessage(true));
 
                     // The timer is stopped and the deadline reset before draining, so a call that
-                    // fails again during replay opens a new 60-second window.
+                    // fails again during replay opens a new 60-second window. The queue is locked
+                    // because calls enqueue from other threads and ticks can overlap.
                     retryTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     retryDeadline = null;
 
-                    while (queueItems.Any()) queueItems.Dequeue().Execute();
+                    lock (queueItems) while (queueItems.Any()) queueItems.Dequeue().Execute();
                 }
                 catch { }
             });
@@ -107,7 +108,7 @@ namespace QUALARA.Core.Services
             m = m.MakeGenericMethod(genericArguments);
             var tcs = new TaskCompletionSource<ServiceResponse<T>>();
 
-            queueItems.Enqueue(new RetryQueueItem<T>(caller, m, parameters, tcs));
+            lock (queueItems) queueItems.Enqueue(new RetryQueueItem<T>(caller, m, parameters, tcs));
             return tcs.Task;
         }
 
@@ -127,7 +128,7 @@ namespace QUALARA.Core.Services
                 method = method.MakeGenericMethod(parameters[parameterInfo.FindIndex(x => x.ParameterType.IsGenericParameter)].GetType());
             }
 
-            queueItems.Enqueue(new RetryQueueItem(caller, method, parameters));
+            lock (queueItems) queueItems.Enqueue(new RetryQueueItem(caller, method, parameters));
         }
 
         /// <summary>
@@ -190,13 +191,20 @@ namespace QUALARA.Core.Services
 
         /// <summary>
         /// This is async void. If the invocation throws or the result is not the expected Task
-        /// type, the exception escapes and the task completion source is never completed.
+        /// type, the waiting caller gets an error response.
         /// </summary>
         public async void Execute()
         {
-            var result = method.Invoke(caller, parameters);
-            var typedResult = result as Task<ServiceResponse<T>>;
-            tcs.SetResult(await typedResult);
+            try
+            {
+                var result = method.Invoke(caller, parameters);
+                var typedResult = result as Task<ServiceResponse<T>>;
+                tcs.SetResult(await typedResult);
+            }
+            catch (Exception ex)
+            {
+                tcs.SetResult(ServiceResponse<T>.ErrorResponse(ex));
+            }
         }
     }
 }
