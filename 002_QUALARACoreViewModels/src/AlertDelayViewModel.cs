@@ -135,9 +135,8 @@ namespace QUALARA.Core.ViewModels
             {
                 if (Alert == null) return 0;
 
-                // Uses the Seconds component, not TotalSeconds, so timeouts of a minute or more
-                // show only the remainder; 4.3 s left displays as 5.
-                return (canCancelUntil - DateTime.Now).Seconds + 1;
+                // Whole seconds left plus one, so 4.3 s left displays as 5 and 89.9 s as 90.
+                return (int)(canCancelUntil - DateTime.Now).TotalSeconds + 1;
             }
         }
 

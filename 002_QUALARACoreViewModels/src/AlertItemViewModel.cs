@@ -33,9 +33,9 @@ namespace QUALARA.Core.ViewModels
             return new AlertItemViewModel(alertService)
             {
                 Icon = model.ButtonSettings?.Icon?.Icon ?? string.Empty,
-                BackgroundColor = model.ButtonSettings.BackgroundColor,
+                BackgroundColor = model.ButtonSettings?.BackgroundColor,
                 IsMain = alertService.IsMain(model),
-                TextColor = model.ButtonSettings.TextColor,
+                TextColor = model.ButtonSettings?.TextColor,
                 Title = model.Name,
                 CallsE911 = model.CallsE911,
                 E911AlertBehavior = model.E911AlertBehavior,

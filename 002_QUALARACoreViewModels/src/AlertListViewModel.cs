@@ -119,11 +119,10 @@ namespace QUALARA.Core.ViewModels
         {
             get
             {
-                // Alerts with no matching user setting throw on .Position, since FirstOrDefault
-                // yields null; with no user or no settings all positions are 0 and the original
-                // order is kept.
+                // Alerts with no matching user setting, no user or no settings take position 0; the
+                // original order is kept among equal positions.
                 return Alerts.Where(x => x.IsMain)
-                    .OrderBy(x => authenticationService.CurrentUser?.UserMainAlertSettings?.FirstOrDefault(y => y.AlertTypeId == x.Id).Position ?? 0);
+                    .OrderBy(x => authenticationService.CurrentUser?.UserMainAlertSettings?.FirstOrDefault(y => y.AlertTypeId == x.Id)?.Position ?? 0);
             }
         }
 
@@ -164,14 +163,14 @@ namespace QUALARA.Core.ViewModels
         }
 
         /// <summary>
-        /// Takes the last main alert, which equals the second only when there are exactly two; with
-        /// one main alert it returns the same item as FirstMainAlert.
+        /// Takes the second main alert; with one main alert it returns the same item as
+        /// FirstMainAlert.
         /// </summary>
         public AlertItemViewModel SecondMainAlert
         {
             get
             {
-                return MainAlerts.LastOrDefault();
+                return MainAlerts.Take(2).LastOrDefault();
             }
         }
     }

@@ -276,21 +276,27 @@ namespace QUALARA.Core.ViewModels
                     // check in AddMessage and the Add that follows are not interleaved by two
                     // arrivals.
                     await chatSemaphore.WaitAsync();
-                    await InvokeOnUIThread(() =>
+                    try
                     {
-                        AddMessage(msg);
-
-                        if (!IsMobile)
+                        await InvokeOnUIThread(() =>
                         {
-                            // On non-mobile views the collections are raised again after each
-                            // added message.
-                            RaisePropertyChanged(() => ChatMessages);
-                            RaisePropertyChanged(() => SystemNotificationMessages);
-                        }
-                        // Released inside the UI-thread callback, so the next message waits until
-                        // this one is added and announced.
+                            AddMessage(msg);
+
+                            if (!IsMobile)
+                            {
+                                // On non-mobile views the collections are raised again after each
+                                // added message.
+                                RaisePropertyChanged(() => ChatMessages);
+                                RaisePropertyChanged(() => SystemNotificationMessages);
+                            }
+                        });
+                    }
+                    finally
+                    {
+                        // Released once this one is added and announced, or has failed, so the
+                        // next message always gets its turn.
                         chatSemaphore.Release();
-                    });
+                    }
                 }    
             }
             catch

@@ -39,9 +39,9 @@ namespace QUALARA.Core.ViewModels
                     LocationTags.Add(tag);
                 }
 
-                // First throws if no tag matches the saved LocationTagId, including when the
-                // provider returns no tags.
-                SelectedTag = LocationTags.First(x => x.TagId == _settingsService.Settings.LocationTagId);
+                // With no tag matching the saved LocationTagId, for example a removed tag, the
+                // selection falls back to the Default tag id 0.
+                SelectedTag = LocationTags.FirstOrDefault(x => x.TagId == _settingsService.Settings.LocationTagId);
             }));
 
             // Adds seven rows, Sunday through Saturday, in DayOfWeek enum order.
@@ -55,11 +55,11 @@ namespace QUALARA.Core.ViewModels
         public LocationTag SelectedTag
         {
             get { return _selectedTag; }
-            // A null value throws here, because TagId is read after the field is set.
+            // A null value selects the Default tag id 0.
             set
             {
                 Set(ref _selectedTag, value);
-                SelectedTagId = value.TagId;
+                SelectedTagId = value?.TagId ?? 0;
             }
         }
 

@@ -118,6 +118,7 @@ namespace QUALARA.Core.ViewModels
             {
                 Set(ref isBusy, value);
                 Login.RaiseCanExecuteChanged();
+                LoginByProvidedEmail.RaiseCanExecuteChanged();
                 SetupNewPassword.RaiseCanExecuteChanged();
                 RequestPasswordReset.RaiseCanExecuteChanged();
                 ResetPassword.RaiseCanExecuteChanged();
@@ -132,6 +133,7 @@ namespace QUALARA.Core.ViewModels
                 Set(ref regularLogin, value);
                 ResetPassword.RaiseCanExecuteChanged();
                 Login.RaiseCanExecuteChanged();
+                RequestPasswordReset.RaiseCanExecuteChanged();
             }
         }
 
@@ -283,7 +285,7 @@ namespace QUALARA.Core.ViewModels
             IsBusy = true;
             try
             {
-                var response = await authenticationService.Login(username.Trim(), password.Trim(), rememberMe);
+                var response = await authenticationService.Login(username.Trim(), password, rememberMe);
 
                 IsBusy = false;
                 // Success with NewPasswordRequired switches to the new-password step instead of

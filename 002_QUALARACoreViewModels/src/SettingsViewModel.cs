@@ -87,10 +87,11 @@ namespace QUALARA.Core.ViewModels
         public bool AlertSoundEnabled
         {
             get { return _alertSoundEnabled; }
-            // Setting either option needs Settings to be non-null.
+            // Either option is saved only while Settings are loaded.
             set
             {
                 Set(ref _alertSoundEnabled, value);
+                if (_settingsService.Settings == null) return;
                 _settingsService.Settings.AlertSoundEnabled = value;
                 _settingsService.UpdateSettings();
             }
@@ -103,6 +104,7 @@ namespace QUALARA.Core.ViewModels
             set
             {
                 Set(ref _useLocationInAlert, value);
+                if (_settingsService.Settings == null) return;
                 _settingsService.Settings.UseLocationInAlert = value;
                 _settingsService.UpdateSettings();
             }

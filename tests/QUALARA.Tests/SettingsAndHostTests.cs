@@ -36,6 +36,10 @@ namespace QUALARA.Tests
             await TestApp.Until(() => app.Get<IAlertService>().ActiveAlerts.Any());
             Assert.Equal(0, sounds);
             Assert.Contains("\"AlertSoundEnabled\":false", app.Host.Storage["UserSettings_" + Ann.Id]);
+
+            // Signed out, the settings are gone: a toggle is not saved and does not throw.
+            await app.Get<IAuthenticationService>().LogoutAsync();
+            Assert.Null(Record.Exception(() => app.Get<SettingsViewModel>().AlertSoundEnabled = true));
         }
 
         [Fact]
@@ -74,6 +78,12 @@ namespace QUALARA.Tests
             await app.Get<INavigationService>().GoBack();
             root.Render();
             Assert.Contains("Main office", root.Find(".locationTag").TextContent);
+
+            // The chosen tag is removed on the server: the choice falls back to Default.
+            app.Api.Get("user/locations", new LocationTags { Results = new QUALARA.Core.Models.DTO.LocationTag[0] });
+            app.Get<IMessageRelay>().Publish(new SynchronizeMessage());
+            await TestApp.Until(() => app.Get<ISettingsService>().Settings.LocationTagId == 0);
+            Assert.Equal(0, app.Get<ISettingsService>().Settings.SelectedLocation);
         }
 
         [Fact]
@@ -176,6 +186,10 @@ namespace QUALARA.Tests
             await root.InvokeAsync(() => root.Instance.RaiseAlertFromButton(2));
             await TestApp.Until(() => app.Get<DesktopLogger>().Log.Any(m => m.Message == "Alert raising failed"));
             Assert.Single(app.Api.Requests, r => r.Method == HttpMethod.Post && r.RequestUri.AbsolutePath.EndsWith("/chat/"));
+
+            // The alert types cannot be fetched: the failure is logged, not thrown.
+            app.Api.Routes["GET user/4/alerts/"] = _ => new HttpResponseMessage(HttpStatusCode.InternalServerError);
+            Assert.False(await app.Get<IAlertService>().Button1Pressed());
         }
 
         [Fact]
