@@ -108,7 +108,7 @@ public sealed class Store
                 AlertTypeId = type.Id,
                 RaisingUserId = userId,
                 RaisingUser = user,
-                Latitide = request.Latitude ?? location?.Latitude,
+                Latitude = request.Latitude ?? location?.Latitude,
                 Longitude = request.Longitude ?? location?.Longitude,
                 LocationTag = request.LocationTag,
                 Location = location,

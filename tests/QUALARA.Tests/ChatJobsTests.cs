@@ -42,7 +42,7 @@ namespace QUALARA.Tests
             {
                 Id = 80, AlertType = Fire, AlertTypeId = 4, RaisingUserId = 9, RaisingUser = new User { Id = 9, FirstName = "Bob", LastName = "Stone" },
                 CreatedAt = DateTime.UtcNow, LocationTag = "Main office", Location = new Location { Address = "1 School Road", City = "Springfield" },
-                Latitide = latitude, Longitude = latitude == null ? null : -89.65,
+                Latitude = latitude, Longitude = latitude == null ? null : -89.65,
                 Messages = new List<Message> { Said(1, null, "Fire raised by Bob Stone."), Said(2, null, "<p>Leave by the <a href='https://plan.example'>marked exits</a></p>", 5), Said(3, 9, "Smoke in the east wing") }
             };
             app.Api.Get("chat?active=true", new { count = 1, results = new[] { alert } });

@@ -25,7 +25,7 @@ namespace QUALARA.Core.Interfaces
         /// <summary>
         /// Decides from the caller's permission level whether this active alert may be lowered.
         /// </summary>
-        bool UserCanLowerAlert(ActiveAlert alert, int permisionLevel);
+        bool UserCanLowerAlert(ActiveAlert alert, int permissionLevel);
         Task Synchronize();
         DateTime? LastSynchronization { get; }
     }

@@ -43,7 +43,7 @@ namespace QUALARA.Core.Models
                 Location = alert.Location != null && alert.LocationTag != null
                     ? string.Join(", ", new[] { alert.LocationTag, alert.Location.Address, alert.Location.City, alert.Location.State }.Where(x => !string.IsNullOrWhiteSpace(x)))
                     : "Location default: " + alert.RaisingUser?.ContactInfo?.ToString(),
-                Latitude = alert.Latitide,
+                Latitude = alert.Latitude,
                 Longitude = alert.Longitude,
                 Chat = alert.Messages
                     .OrderBy(x => x.CreatedAt)

@@ -43,11 +43,8 @@ namespace QUALARA.Core.Models.DTO
         [JsonProperty("lowered_at")]
         public DateTime? LoweredAt { get; set; }
 
-        /// <summary>
-        /// The misspelled property maps to "latitude", so callers must use this name.
-        /// </summary>
         [JsonProperty("latitude")]
-        public double? Latitide { get; set; }
+        public double? Latitude { get; set; }
 
         [JsonProperty("longitude")]
         public double? Longitude { get; set; }
