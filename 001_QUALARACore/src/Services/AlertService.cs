@@ -279,8 +279,8 @@ namespace QUALARA.Core.Services
                 IsRaisedByMobile = this.configuration.IsMobile,
                 LocationId = locationTag.TagId == 0 ? (int?)null : locationTag.LocationId,
                 LocationTag = locationTag.TagId == 0 ? null : locationTag.Tag,
-                Latitude = location.Item1,
-                Longitude = location.Item2
+                Latitude = location.latitude,
+                Longitude = location.longitude
             }); // only way of getting activeAlert id
             // Released before the error handling below so that the Synchronize call there, and
             // later raises, are not held up by this request.

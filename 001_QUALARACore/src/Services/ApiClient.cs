@@ -202,7 +202,7 @@ namespace QUALARA.Core.Services
                 return jwtToken.ValidTo > DateTime.UtcNow;
                                     
             }
-            catch (Exception ex)
+            catch
             {
                 // Null, empty or unparseable tokens count as invalid, which triggers a renewal
                 // wait in CheckTokenExpiration.
@@ -249,14 +249,12 @@ namespace QUALARA.Core.Services
                         NullValueHandling = NullValueHandling.Ignore
                     });
                     request.Content = new StringContent(requestBody, Encoding.UTF8, "application/json");
-                    Exception exception;
                     try
                     {
                         response = await http.SendAsync(request);
                     }
                     catch (Exception ex)
                     {
-                        exception = ex;
                         // retry queue only for web requests to minimise implementation complexity
                         if (canEnqueue)
                         {
@@ -267,7 +265,7 @@ namespace QUALARA.Core.Services
                         }
                         // Rethrows with the original stack trace; the outer catch turns it into an
                         // error response.
-                        ExceptionDispatchInfo.Capture(exception).Throw();
+                        ExceptionDispatchInfo.Capture(ex).Throw();
                     }
 
                     var responseContent = await response.Content.ReadAsStringAsync();
@@ -371,8 +369,8 @@ namespace QUALARA.Core.Services
             var padding = (tokenPayload.Length % 4) switch { 2 => 2, 3 => 1, _ => 0 };
             // The '-' and '_' of the URL-safe alphabet are mapped back to '+' and '/' because
             // Convert.FromBase64String only accepts the standard alphabet.
-            var fixedString = Convert.FromBase64String(tokenPayload.Replace('-', '+').Replace('_', '/') + "====".Substring(0, padding));
-            var utf8String = Encoding.UTF8.GetString(fixedString);
+            var payloadBytes = Convert.FromBase64String(tokenPayload.Replace('-', '+').Replace('_', '/') + "====".Substring(0, padding));
+            var utf8String = Encoding.UTF8.GetString(payloadBytes);
             var json = JObject.Parse(utf8String);
             // Tags the Sentry scope with the same user id that is returned, so later error reports
             // carry the signed-in user.

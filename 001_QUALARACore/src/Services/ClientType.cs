@@ -1,9 +1,3 @@
-using QUALARA.Core.Interfaces;
-using QUALARA.Core.Models;
-using QUALARA.Core.Models.DTO;
-using QUALARA.Core.Models.ServiceResponses;
-using Newtonsoft.Json;
-
 namespace QUALARA.Core.Services
 {
     public enum ClientType

@@ -92,26 +92,17 @@ namespace QUALARA.Core.Services
 
         private async Task<HttpResponseMessage> CallCognitoApi(HttpMethod method, string url, List<KeyValuePair<string, string>> formData, AuthenticationHeaderValue authorization = null)
         {
-            try
+            using (var httpClient = new HttpClient())
             {
-                using (var httpClient = new HttpClient())
-                {
-                    httpClient.DefaultRequestHeaders.Authorization = authorization;
-                    var content = new FormUrlEncodedContent(formData);
-                    // The content headers are cleared and Content-Type is re-added without a
-                    // charset parameter.
-                    content.Headers.Clear();
-                    content.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
+                httpClient.DefaultRequestHeaders.Authorization = authorization;
+                var content = new FormUrlEncodedContent(formData);
+                // The content headers are cleared and Content-Type is re-added without a
+                // charset parameter.
+                content.Headers.Clear();
+                content.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
 
-                    // The method argument is not used. Every call is sent as a POST.
-                    var response = await httpClient.PostAsync(url, content);
-
-                    return response;
-                }
-            }
-            catch (Exception)
-            {
-                throw;
+                // The method argument is not used. Every call is sent as a POST.
+                return await httpClient.PostAsync(url, content);
             }
         }
     }

@@ -81,7 +81,7 @@ namespace QUALARA.Core.Services
         {
             get
             {
-                return System.TimeSpan.FromHours(2);
+                return TimeSpan.FromHours(2);
             }
         }
 

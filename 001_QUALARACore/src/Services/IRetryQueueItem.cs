@@ -1,7 +1,3 @@
-using System.Runtime.CompilerServices;
-using QUALARA.Core.Models;
-using QUALARA.Core.Models.ServiceResponses;
-
 namespace QUALARA.Core.Services
 {
     /// <summary>

@@ -77,8 +77,7 @@ namespace QUALARA.Core.Services
             catch
             {
                 // Retries with a doubling delay. With the defaults, the waits are 500, 1000 and
-                // 1500... no: 500, 1000 and 2000 ms, across four probes in total, before offline
-                // is reported.
+                // 2000 ms, across four probes in total, before offline is reported.
                 if (tryCount-- > 0)
                 {
                     await Task.Delay(millisecondsDelay);
