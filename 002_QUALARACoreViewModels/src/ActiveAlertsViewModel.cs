@@ -77,7 +77,7 @@ namespace QUALARA.Core.ViewModels
         /// <summary>
         /// A user may have no company; only a company user gets the tray's silent alerts.
         /// </summary>
-        public bool IsUserCompantEnterprise => authenticationService.CurrentUser?.CompanyId != null;
+        public bool IsUserCompanyEnterprise => authenticationService.CurrentUser?.CompanyId != null;
 
         public int PermissionLevel
         {

@@ -27,9 +27,9 @@ namespace QUALARA.Core.ViewModels
 
                 // A null or non-positive timeout means the alert cannot be cancelled, so the user
                 // may leave at once.
-                var canCanel = Alert.CancellationTimeout != null && Alert.CancellationTimeout > 0;
+                var canCancel = Alert.CancellationTimeout != null && Alert.CancellationTimeout > 0;
 
-                if (canCanel)
+                if (canCancel)
                 {
                     canCancelUntil = DateTime.Now.AddSeconds((double)Alert.CancellationTimeout);
                 }
@@ -44,13 +44,13 @@ namespace QUALARA.Core.ViewModels
                 {
                     Error = false;
                     ErrorMessage = null;
-                    CanLeave = !canCanel;
+                    CanLeave = !canCancel;
                     RaisePropertyChanged(() => Alert);
                 });
 
                 // Polling starts right away with a 500 ms period; the callback itself loops until
                 // the window closes and then stops the timer.
-                if (canCanel) cancelationTimer.Change(0, 500);
+                if (canCancel) cancelationTimer.Change(0, 500);
             });
 
             this.messageRelay.Subscribe<AlertRaisingFailedMessage>(async m =>

@@ -203,8 +203,8 @@ namespace QUALARA.Core.ViewModels
                 Attachments.Add(att);
 
             CustomResponses.Clear();
-            foreach (var att in Current.Alert.AlertCustomResponses ?? Enumerable.Empty<AlertCustomResponse>())
-                CustomResponses.Add(att);
+            foreach (var response in Current.Alert.AlertCustomResponses ?? Enumerable.Empty<AlertCustomResponse>())
+                CustomResponses.Add(response);
 
             // These are computed from Current, so each is raised by hand after Current changes.
             RaisePropertyChanged(() => Current);
