@@ -46,7 +46,7 @@ namespace QUALARA.Core.ViewModels
                     // Takes a fresh copy so later changes in the service's collection only show
                     // here when the next message replaces this list.
                     ActiveAlerts = alertService.ActiveAlerts.ToList();
-                    messageRelay.Publish(LogMessage.Info("Active alerts count number is: " + ActiveAlerts.Count().ToString()));
+                    messageRelay.Publish(LogMessage.Info("Active alerts count number is: " + ActiveAlerts.Count));
                     UpdateProperties();
                 }
             });
@@ -100,7 +100,7 @@ namespace QUALARA.Core.ViewModels
             return InvokeOnUIThread(() =>
             {
                 RaisePropertyChanged(() => ActiveAlerts);
-                messageRelay.Publish(LogMessage.Info("Active alerts count number is: " + ActiveAlerts.Count().ToString()));
+                messageRelay.Publish(LogMessage.Info("Active alerts count number is: " + ActiveAlerts.Count));
                 RaisePropertyChanged(() => ActiveAlertsCount);
                 RaisePropertyChanged(() => HasActiveAlerts);
             });

@@ -92,7 +92,7 @@ namespace QUALARA.Core.ViewModels
 
             CancelAlert = new Command(() =>
             {
-                if (tokenSource != null) tokenSource?.Cancel();
+                tokenSource?.Cancel();
 
                 return Task.CompletedTask;
             });

@@ -150,7 +150,7 @@ namespace QUALARA.Core.ViewModels
         {
             get
             {
-                return Alerts.Count();
+                return Alerts.Count;
             }
         }
 

@@ -73,7 +73,7 @@ namespace QUALARA.Core.ViewModels
             {
                 Set(ref _selectedTagId, value);
                 _settingsService.Settings.LocationTagId = _selectedTagId;
-                var locationId = SaveSelectedLocationToSettings(_selectedTagId);
+                SaveSelectedLocationToSettings(_selectedTagId);
                 _messageRelay.Publish(new LocationSelectionChanged());
                 _messageRelay.Publish(new UpdateTrayMenuMessage());
             }
