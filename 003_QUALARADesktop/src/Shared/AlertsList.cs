@@ -84,7 +84,7 @@ namespace QUALARA.Desktop.Shared
                     __builder.OpenElement(36, "input");
                     __builder.AddAttribute(37, "placeholder", "Search alerts");
                     __builder.AddAttribute(38, "value", BindConverter.FormatValue(VM.Query));
-                    __builder.AddAttribute(39, "oninput", EventCallback.Factory.CreateBinder(this, __value => VM.Query = __value, VM.Query));
+                    __builder.AddAttribute(39, "oninput", EventCallback.Factory.CreateBinder(this, value => VM.Query = value, VM.Query));
                     // Tells the renderer that oninput already updates the input's value, so a
                     // re-render does not overwrite what the user is typing.
                     __builder.SetUpdatesAttributeName("value");

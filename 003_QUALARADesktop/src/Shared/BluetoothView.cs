@@ -33,7 +33,7 @@ namespace QUALARA.Desktop.Shared
                 // properties. Each change is written to the VM when ValueChanged fires, with no
                 // submit step.
                 __builder.AddAttribute(2, "Model", this);
-                __builder.AddAttribute(3, "ChildContent", new RenderFragment<EditContext>(context => __builder2 =>
+                __builder.AddAttribute(3, "ChildContent", new RenderFragment<EditContext>(context => formBuilder =>
                 {
                     // InputSelect and InputCheckbox need a ValueExpression to identify the bound
                     // field. These lambdas point at the same VM properties the ValueChanged
@@ -41,41 +41,41 @@ namespace QUALARA.Desktop.Shared
                     Expression<Func<PressTypeSetting>> pressTypeExpression = () => VM.ButtonPressType;
                     Expression<Func<bool>> disconnectExpression = () => VM.DisconnectBlutoothWhenScreenLocked;
 
-                    __builder2.AddMarkupContent(4, "<label>Button press type</label>\r\n        ");
-                    __builder2.OpenComponent<InputSelect<PressTypeSetting>>(5);
-                    __builder2.AddAttribute(6, "Value", VM.ButtonPressType);
-                    __builder2.AddAttribute(7, "ValueChanged", EventCallback.Factory.Create<PressTypeSetting>(this, __value => VM.ButtonPressType = __value));
-                    __builder2.AddAttribute(8, "ValueExpression", pressTypeExpression);
-                    __builder2.AddAttribute(9, "ChildContent", new RenderFragment(__builder3 =>
+                    formBuilder.AddMarkupContent(4, "<label>Button press type</label>\r\n        ");
+                    formBuilder.OpenComponent<InputSelect<PressTypeSetting>>(5);
+                    formBuilder.AddAttribute(6, "Value", VM.ButtonPressType);
+                    formBuilder.AddAttribute(7, "ValueChanged", EventCallback.Factory.Create<PressTypeSetting>(this, value => VM.ButtonPressType = value));
+                    formBuilder.AddAttribute(8, "ValueExpression", pressTypeExpression);
+                    formBuilder.AddAttribute(9, "ChildContent", new RenderFragment(optionsBuilder =>
                     {
-                        __builder3.OpenElement(10, "option");
+                        optionsBuilder.OpenElement(10, "option");
                         // Option values are the enum members, rendered as their names, which
                         // InputSelect parses back into PressTypeSetting.
-                        __builder3.AddAttribute(11, "value", PressTypeSetting.Single);
-                        __builder3.AddContent(12, "Single");
-                        __builder3.CloseElement();
-                        __builder3.AddMarkupContent(13, "\r\n            ");
-                        __builder3.OpenElement(14, "option");
-                        __builder3.AddAttribute(15, "value", PressTypeSetting.Double);
-                        __builder3.AddContent(16, "Double");
-                        __builder3.CloseElement();
-                        __builder3.AddMarkupContent(17, "\r\n            ");
-                        __builder3.OpenElement(18, "option");
-                        __builder3.AddAttribute(19, "value", PressTypeSetting.Triple);
-                        __builder3.AddContent(20, "Triple");
-                        __builder3.CloseElement();
+                        optionsBuilder.AddAttribute(11, "value", PressTypeSetting.Single);
+                        optionsBuilder.AddContent(12, "Single");
+                        optionsBuilder.CloseElement();
+                        optionsBuilder.AddMarkupContent(13, "\r\n            ");
+                        optionsBuilder.OpenElement(14, "option");
+                        optionsBuilder.AddAttribute(15, "value", PressTypeSetting.Double);
+                        optionsBuilder.AddContent(16, "Double");
+                        optionsBuilder.CloseElement();
+                        optionsBuilder.AddMarkupContent(17, "\r\n            ");
+                        optionsBuilder.OpenElement(18, "option");
+                        optionsBuilder.AddAttribute(19, "value", PressTypeSetting.Triple);
+                        optionsBuilder.AddContent(20, "Triple");
+                        optionsBuilder.CloseElement();
                     }));
-                    __builder2.CloseComponent();
-                    __builder2.AddMarkupContent(21, "\r\n        ");
-                    __builder2.OpenElement(22, "label");
-                    __builder2.AddMarkupContent(23, "<span>Disconnect device when screen locked</span>\r\n            ");
-                    __builder2.OpenComponent<InputCheckbox>(24);
-                    __builder2.AddAttribute(25, "type", "checkbox");
-                    __builder2.AddAttribute(26, "Value", VM.DisconnectBlutoothWhenScreenLocked);
-                    __builder2.AddAttribute(27, "ValueChanged", EventCallback.Factory.Create<bool>(this, __value => VM.DisconnectBlutoothWhenScreenLocked = __value));
-                    __builder2.AddAttribute(28, "ValueExpression", disconnectExpression);
-                    __builder2.CloseComponent();
-                    __builder2.CloseElement();
+                    formBuilder.CloseComponent();
+                    formBuilder.AddMarkupContent(21, "\r\n        ");
+                    formBuilder.OpenElement(22, "label");
+                    formBuilder.AddMarkupContent(23, "<span>Disconnect device when screen locked</span>\r\n            ");
+                    formBuilder.OpenComponent<InputCheckbox>(24);
+                    formBuilder.AddAttribute(25, "type", "checkbox");
+                    formBuilder.AddAttribute(26, "Value", VM.DisconnectBlutoothWhenScreenLocked);
+                    formBuilder.AddAttribute(27, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => VM.DisconnectBlutoothWhenScreenLocked = value));
+                    formBuilder.AddAttribute(28, "ValueExpression", disconnectExpression);
+                    formBuilder.CloseComponent();
+                    formBuilder.CloseElement();
                 }));
                 __builder.CloseComponent();
                 // DeviceConnected is checked before Connecting, so a connected device always shows

@@ -136,36 +136,36 @@ namespace QUALARA.Desktop.Shared
         {
             helpContent = new Dictionary<string, RenderFragment>
             {
-                { "AlertsListHelp", (__builder2) =>
+                { "AlertsListHelp", (builder) =>
                     {
-                        __builder2.AddMarkupContent(23, "<div><p>This section is where the alerts that are available for you to raise are located. If you would like access or need a new alert for this list, you will need to contact the company administrator at your organization that setup TeamAlert. The company administrator can create a new alert or give you access to the alert that you need.</p>\r\n                    <p>We have broken the alerts into two sections: <b>Main Alerts</b> and <b>Other Alerts</b>. The <b>Main Alerts section</b> can only have two alerts. The Main Alerts section is used for urgent alerts that are time-sensitive. These alerts are easily seen and can be accessed quickly.</p>\r\n                    <p>The <b>Other Alerts section</b> can have an unlimited number of alerts, and the level of color is reduced so as not to be so overwhelming.</p>\r\n                    <p>At the top where it says <b>“Your alert list”</b> is used to let you know the total number of alerts that are available to you.</p></div>\r\n");
+                        builder.AddMarkupContent(23, "<div><p>This section is where the alerts that are available for you to raise are located. If you would like access or need a new alert for this list, you will need to contact the company administrator at your organization that setup TeamAlert. The company administrator can create a new alert or give you access to the alert that you need.</p>\r\n                    <p>We have broken the alerts into two sections: <b>Main Alerts</b> and <b>Other Alerts</b>. The <b>Main Alerts section</b> can only have two alerts. The Main Alerts section is used for urgent alerts that are time-sensitive. These alerts are easily seen and can be accessed quickly.</p>\r\n                    <p>The <b>Other Alerts section</b> can have an unlimited number of alerts, and the level of color is reduced so as not to be so overwhelming.</p>\r\n                    <p>At the top where it says <b>“Your alert list”</b> is used to let you know the total number of alerts that are available to you.</p></div>\r\n");
                     }
                 },
 
-                { "OutgoingAlertsHelp", (__builder2) =>
+                { "OutgoingAlertsHelp", (builder) =>
                     {
-                        __builder2.AddMarkupContent(24, "<div><p>This section shows the alerts that you have raised and sent to other users. You can click <b>“Open chat”</b> and enter a chat room where everyone that is associated with that alert can communicate and share information about the alert. If your permissions allow you to close active alerts that you raise, you will also see an <b>“End Alert”</b> button allowing you to end the alert once the situation has been handled effectively. System Administrators are also able to end alerts.</p></div>\r\n");
+                        builder.AddMarkupContent(24, "<div><p>This section shows the alerts that you have raised and sent to other users. You can click <b>“Open chat”</b> and enter a chat room where everyone that is associated with that alert can communicate and share information about the alert. If your permissions allow you to close active alerts that you raise, you will also see an <b>“End Alert”</b> button allowing you to end the alert once the situation has been handled effectively. System Administrators are also able to end alerts.</p></div>\r\n");
                     }
                 },
 
-                { "IncomingAlertsHelp", (__builder2) =>
+                { "IncomingAlertsHelp", (builder) =>
                     {
-                        __builder2.AddMarkupContent(25, "<div><p>This section shows the alerts that have been raised by other users in which you participate. Initially, when the alert is raised, you will hear a distinct audio announcement (if enabled), followed by the application opening to the currently active alerts chat room. You will be able to see who raised the alert and any information typed into the live chat room by other users. You can also enter a message in the live chat rooms in which you participate.</p>\r\n                    <p>You can also leave the chat room by clicking the <b>“&lt;&lt; Go back to the list”</b> item in the top left of the screen. You can reenter the chat room while the alert is active by pressing the <b>“Open chat”</b> button. Only users who raised the alert (if enabled) and TeamAlert administrators can lower active alerts. If you are a QUALARA Notify administrator and you wish to end the alert, please click your name in the top right which takes you to the <b>QUALARA Notify Web Control Panel</b> where you can click <b>“Active Alerts”</b> on the left and then choose <b>“Lower”</b> to end the active alert.</p></div>\r\n");
+                        builder.AddMarkupContent(25, "<div><p>This section shows the alerts that have been raised by other users in which you participate. Initially, when the alert is raised, you will hear a distinct audio announcement (if enabled), followed by the application opening to the currently active alerts chat room. You will be able to see who raised the alert and any information typed into the live chat room by other users. You can also enter a message in the live chat rooms in which you participate.</p>\r\n                    <p>You can also leave the chat room by clicking the <b>“&lt;&lt; Go back to the list”</b> item in the top left of the screen. You can reenter the chat room while the alert is active by pressing the <b>“Open chat”</b> button. Only users who raised the alert (if enabled) and TeamAlert administrators can lower active alerts. If you are a QUALARA Notify administrator and you wish to end the alert, please click your name in the top right which takes you to the <b>QUALARA Notify Web Control Panel</b> where you can click <b>“Active Alerts”</b> on the left and then choose <b>“Lower”</b> to end the active alert.</p></div>\r\n");
                     }
                 },
 
-                { "E911AlertNotice", (__builder2) =>
+                { "E911AlertNotice", (builder) =>
                     {
-                        __builder2.OpenElement(26, "div");
-                        __builder2.AddMarkupContent(27, "<p>Raising this alert notifies the Emergency Services via E911. Do you want to proceed?</p>\r\n                    ");
-                        __builder2.OpenComponent<QUALARA.Desktop.Shared.E911Countdown>(28);
+                        builder.OpenElement(26, "div");
+                        builder.AddMarkupContent(27, "<p>Raising this alert notifies the Emergency Services via E911. Do you want to proceed?</p>\r\n                    ");
+                        builder.OpenComponent<QUALARA.Desktop.Shared.E911Countdown>(28);
                         // action is read at render time, so the countdown raises the action of the
                         // popup currently shown.
-                        __builder2.AddAttribute(29, "RaiseAlert", action);
-                        __builder2.AddAttribute(30, "E911AlertBehavior", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<E911AlertBehavior>(e911AlertBehavior));
-                        __builder2.CloseComponent();
-                        __builder2.CloseElement();
-                        __builder2.AddMarkupContent(31, "\r\n");
+                        builder.AddAttribute(29, "RaiseAlert", action);
+                        builder.AddAttribute(30, "E911AlertBehavior", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<E911AlertBehavior>(e911AlertBehavior));
+                        builder.CloseComponent();
+                        builder.CloseElement();
+                        builder.AddMarkupContent(31, "\r\n");
                     }
                 },
             };
