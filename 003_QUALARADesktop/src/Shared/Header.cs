@@ -31,10 +31,10 @@ namespace QUALARA.Desktop.Shared
             }
             __builder.OpenElement(8, "div");
             __builder.AddAttribute(9, "class", "userWrapper");
-            __builder.OpenComponent<QUALARA.Desktop.Shared.UserView>(10);
+            __builder.OpenComponent<UserView>(10);
             __builder.CloseComponent();
             __builder.AddMarkupContent(11, "\r\n        ");
-            __builder.OpenComponent<QUALARA.Desktop.Shared.BluetoothIcon>(12);
+            __builder.OpenComponent<BluetoothIcon>(12);
             __builder.CloseComponent();
             __builder.CloseElement();
             __builder.CloseElement();

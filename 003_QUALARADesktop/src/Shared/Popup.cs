@@ -158,11 +158,11 @@ namespace QUALARA.Desktop.Shared
                     {
                         builder.OpenElement(26, "div");
                         builder.AddMarkupContent(27, "<p>Raising this alert notifies the Emergency Services via E911. Do you want to proceed?</p>\r\n                    ");
-                        builder.OpenComponent<QUALARA.Desktop.Shared.E911Countdown>(28);
+                        builder.OpenComponent<E911Countdown>(28);
                         // action is read at render time, so the countdown raises the action of the
                         // popup currently shown.
                         builder.AddAttribute(29, "RaiseAlert", action);
-                        builder.AddAttribute(30, "E911AlertBehavior", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<E911AlertBehavior>(e911AlertBehavior));
+                        builder.AddAttribute(30, "E911AlertBehavior", e911AlertBehavior);
                         builder.CloseComponent();
                         builder.CloseElement();
                         builder.AddMarkupContent(31, "\r\n");
