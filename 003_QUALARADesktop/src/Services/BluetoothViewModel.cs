@@ -57,7 +57,7 @@ namespace QUALARA.Desktop.Services
                 _jsRuntime.InvokeVoidAsync("setPressType", value.ToString());
             }
         }
-        public bool DisconnectBlutoothWhenScreenLocked
+        public bool DisconnectBluetoothWhenScreenLocked
         {
             get => _disconnectBluetoothWhenScreenLocked; set
             {

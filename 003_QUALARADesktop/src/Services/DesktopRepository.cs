@@ -30,9 +30,9 @@ namespace QUALARA.Desktop.Services
         {
             if (!localStorage.ContainKey(RememberedUser))
                 return null;
-            var remeberUser = localStorage.GetItemAsString(RememberedUser);
+            var username = localStorage.GetItemAsString(RememberedUser);
             localStorage.RemoveItem(RememberedUser);
-            return remeberUser;
+            return username;
         }
 
         public string GetRememberedUser()

@@ -40,7 +40,7 @@ namespace QUALARA.Desktop.Services
         {
             // Popping the last entry leaves the stack empty, so later Current or GoBack calls
             // throw.
-            var url = navigationStack.Pop();
+            navigationStack.Pop();
             OnNavigated?.Invoke();
             return Task.CompletedTask;
         }

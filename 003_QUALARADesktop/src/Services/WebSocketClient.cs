@@ -212,8 +212,8 @@ namespace QUALARA.Desktop.Services
             {
                 if (message == "invalid token")
                 {
-                    var retrievedToken = await authenticationService.RefreshToken();
-                    if (retrievedToken)
+                    var refreshed = await authenticationService.RefreshToken();
+                    if (refreshed)
                         await Send(authenticationService.Token);
                     return;
                 }

@@ -39,7 +39,7 @@ namespace QUALARA.Desktop.Shared
                     // field. These lambdas point at the same VM properties the ValueChanged
                     // callbacks set.
                     Expression<Func<PressTypeSetting>> pressTypeExpression = () => VM.ButtonPressType;
-                    Expression<Func<bool>> disconnectExpression = () => VM.DisconnectBlutoothWhenScreenLocked;
+                    Expression<Func<bool>> disconnectExpression = () => VM.DisconnectBluetoothWhenScreenLocked;
 
                     formBuilder.AddMarkupContent(4, "<label>Button press type</label>\r\n        ");
                     formBuilder.OpenComponent<InputSelect<PressTypeSetting>>(5);
@@ -71,8 +71,8 @@ namespace QUALARA.Desktop.Shared
                     formBuilder.AddMarkupContent(23, "<span>Disconnect device when screen locked</span>\r\n            ");
                     formBuilder.OpenComponent<InputCheckbox>(24);
                     formBuilder.AddAttribute(25, "type", "checkbox");
-                    formBuilder.AddAttribute(26, "Value", VM.DisconnectBlutoothWhenScreenLocked);
-                    formBuilder.AddAttribute(27, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => VM.DisconnectBlutoothWhenScreenLocked = value));
+                    formBuilder.AddAttribute(26, "Value", VM.DisconnectBluetoothWhenScreenLocked);
+                    formBuilder.AddAttribute(27, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => VM.DisconnectBluetoothWhenScreenLocked = value));
                     formBuilder.AddAttribute(28, "ValueExpression", disconnectExpression);
                     formBuilder.CloseComponent();
                     formBuilder.CloseElement();

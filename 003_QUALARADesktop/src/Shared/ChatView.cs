@@ -21,7 +21,6 @@ namespace QUALARA.Desktop.Shared
         [Parameter]
         public EventCallback OnHide { get; set; }
 
-        InputFile? inputFile;
         bool showChatContainer = true;
         bool showAttachments = false;
 

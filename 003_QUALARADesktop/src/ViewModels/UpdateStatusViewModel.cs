@@ -47,11 +47,11 @@ namespace QUALARA.Desktop.ViewModels
 
             _messageRelay.Subscribe<SynchronizeMessage>(async msg =>
             {
-                var currenUser = _authenticationService.CurrentUser;
+                var currentUser = _authenticationService.CurrentUser;
 
-                if (currenUser != null)
+                if (currentUser != null)
                 {
-                    var companyId = currenUser.CompanyId;
+                    var companyId = currentUser.CompanyId;
                     try
                     {
                         // A user with no CompanyId is looked up as company 0. A missing company or
